@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace IXBENO.Mobile.CustomControls
+{
+    /// <summary>
+    /// Plain ListView subclass.
+    /// </summary>
+    public class List : ListView
+    {
+        public List()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace IXBENO.Mobile.CustomControls
+{
+    /// <summary>
+    /// Plain Button subclass.
+    /// </summary>
+    public class LoginButton : Button
+    {
+        public LoginButton()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace IXBENO.Mobile.CustomControls
+{
+    /// <summary>
+    /// Plain Image subclass.
+    /// </summary>
+    public class ScalableImageView : Image
+    {
+        public ScalableImageView()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace IXBENO.Mobile.CustomControls
+{
+    /// <summary>
+    /// Plain Label subclass.
+    /// </summary>
+    public class TextViewRound : Label
+    {
+        public TextViewRound()
+        {
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using Xamarin.Forms;
+using IXBENO.Mobile.Helpers;
+
+namespace IXBENO.Mobile.CustomControls
+{
+    /// <summary>
+    /// One question row: a text label with a yes/no/NA answer control to its right. A separator is
+    /// added beneath it.
+    /// </summary>
+    public class YesNoNAQuestionItem : StackLayout
+    {
+        public YesNoNAQuestionItem()
+        {
+            // With notLast false the condition below is true, so this constructor always adds the
+            // separator.
+            this.Init(string.Empty, false);
+        }
+
+        public event EventHandler NAClicked;
+        public event EventHandler NoClicked;
+        public event EventHandler YesClicked;
+
+        public YesNoNAChoiceButton AnswerButton { get; set; }
+
+        public string Question
+        {
+            get { return this._question.Text; }
+            set { this._question.Text = value; }
+        }
+
+        private TextView _question;
+
+        private void Init(string question, bool notLast)
+        {
+            this.HorizontalOptions = LayoutOptions.FillAndExpand;
+            this.VerticalOptions = LayoutOptions.FillAndExpand;
+            this.Orientation = StackOrientation.Horizontal;
+            this.Padding = UIHelpers.GetCustomPadding(left: 0, top: 3, right: 0, bottom: 3);
+
+            this.AnswerButton = new YesNoNAChoiceButton()
+            {
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.EndAndExpand
+            };
+
+            // Forwards each click with the choice button as sender, not this row.
+            this.AnswerButton.YesClicked += (object sender, EventArgs args) => { YesClicked?.Invoke(sender, args); };
+            this.AnswerButton.NoClicked += (object sender, EventArgs args) => { NoClicked?.Invoke(sender, args); };
+            this.AnswerButton.NAClicked += (object sender, EventArgs args) => { NAClicked?.Invoke(sender, args); };
+
+            this.BackgroundColor = UIHelpers.BackgroundColour(typeof(StackLayout));
+
+            this._question = new TextView
+            {
+                FontSize = IXBENO.Mobile.Injection.Dimension.GetLabelSize() + 2d,
+                TextColor = Color.Black,
+                Text = question,
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                LineBreakMode = LineBreakMode.WordWrap
+            };
+
+            var s1 = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
+            s1.Children.Add(this._question);
+
+            // s2 is the same instance as s1; no second layout is created.
+            var s2 = s1;
+
+            this.Children.Add(s2);
+            this.Children.Add(this.AnswerButton);
+
+            // The separator is added when notLast is false. Because Orientation is horizontal, it
+            // is laid out beside the label and buttons, not under them.
+            if (!notLast)
+            {
+                this.Children.Add(new StackLayout
+                {
+                    BackgroundColor = UIHelpers.UpselSeparatorColor,
+                    HeightRequest = 2
+                });
+            }
+        }
+    }
+}

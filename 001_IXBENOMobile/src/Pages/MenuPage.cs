@@ -1,0 +1,84 @@
+using System;
+using IXBENO.Mobile.Helpers;
+using Xamarin.Forms;
+
+namespace IXBENO.Mobile.Pages
+{
+	/// <summary>
+	/// Hosts the side menu as Master and wraps every detail page in a NavigationPageWithoutIcon
+	/// titled for the environment.
+	/// </summary>
+	public class MenuPage : MasterDetailPage
+	{
+	    private string title;
+
+		public MenuPage()
+		{
+			var masterPage = new MasterPage();
+            masterPage.ListView.ItemTapped += ListViewOnItemTapped;
+
+		    // The title is kept in a field because InitDetailPage reads it for the navigation bar.
+		    title = CheckEnvironment("View Appraisals");
+
+            Master = masterPage;
+		    var detailPage = new AppraisalList { Title = title };
+            InitDetailPage(detailPage);		    
+		}
+
+		/// <summary>
+		/// Outside production, the environment name is appended, for example "View Appraisals **
+		/// ENV: Staging**".
+		/// </summary>
+		private string CheckEnvironment(string t)
+		{
+            // If environment is not production
+            if (MobileService.Environment != IXBENOEnvironment.Production)
+            {
+                // Append those environment to the title
+                t = t + " ** ENV: " + MobileService.Environment + "**";
+            }
+
+            return t;
+		}
+
+	    private void InitDetailPage(Page detailPage)
+	    {
+            var navigationPage = new NavigationPageWithoutIcon(detailPage)
+            {
+                BarBackgroundColor = UIHelpers.BackgroundColour(typeof(NavigationPageWithoutIcon)),
+                BarTextColor = Color.White,
+                Title = title
+            };
+            
+	        Detail = navigationPage;
+	    }
+
+		private void ListViewOnItemTapped(object sender, ItemTappedEventArgs itemTappedEventArgs)
+		{
+			// Closes the drawer before the detail page is swapped in.
+			IsPresented = false;
+
+			var item = (itemTappedEventArgs.Item as MenuItem);
+			if (item != null && item.TargetType != null)
+			{
+				var type = item.TargetType;
+
+				// Unknown target types keep the previous title, which may already carry the
+				// environment suffix and would get it appended again.
+				if (type == typeof(AppraisalList))
+				    title = "View Appraisals";
+				else if (type == typeof(InventoryList))
+				    title = "View Inventory";
+
+			    Detail.Title = CheckEnvironment(title);
+			    title = Detail.Title;
+
+				// A new page instance is created on every tap, so the previous detail page and its
+				// navigation stack are dropped.
+				var detailPage = (Page)Activator.CreateInstance(item.TargetType);
+                detailPage.Title = title;
+                InitDetailPage(detailPage);
+			}
+		}
+	}
+}
