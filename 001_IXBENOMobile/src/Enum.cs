@@ -38,6 +38,7 @@ namespace IXBENO.Mobile
 		ErrorCache,
 		CachedValidTesters,
 		LoginResponse,
-		SavedSettings
+		SavedSettings,
+		CompressedJpeg
 	}
 }

@@ -8,7 +8,6 @@ using IXBENO.Mobile.TaskQueueing;
 using Xamarin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Platform.Services;
 using XLabs.Platform.Device;
 
 namespace IXBENO.Mobile

@@ -96,15 +96,15 @@ namespace IXBENO.Mobile
 			}
 		}
 
-		public static void ErrorReport(ErrorReportRequest request)
+		public static ErrorReportResponse ErrorReport(ErrorReportRequest request)
 		{
 			try
 			{
-				Call<ErrorReportRequest, ErrorReportResponse>(request);
+				return Call<ErrorReportRequest, ErrorReportResponse>(request).Item1;
 			}
 			catch (Exception)
 			{
-
+				return null;
 			}
 		}
 

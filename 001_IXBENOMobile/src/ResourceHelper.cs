@@ -43,6 +43,7 @@ namespace IXBENO.Mobile {
 			{ ResourceLockCategory.CachedValidTesters, new List<string>() },
 			{ ResourceLockCategory.LoginResponse, new List<string>() },
 			{ ResourceLockCategory.SavedSettings, new List<string>() },
+			{ ResourceLockCategory.CompressedJpeg, new List<string>() },
 		};
 
 		/// <summary>
@@ -50,7 +51,7 @@ namespace IXBENO.Mobile {
 		/// folder.
 		/// </summary>
 		private static string debugMsgDetailsReplace = null;
-        public static void RunExclusively(string fromWhere, ResourceLockCategory category, Action work, params string[] details)
+        public static void RunExclusively(string fromWhere, ResourceLockCategory category, Action action, params string[] quickLockConsumers)
 		{
 			var wasSlow = false;
             var waitStartedAt = DateTime.Now;
@@ -61,7 +62,7 @@ namespace IXBENO.Mobile {
 
 			// At least one detail is required. With none, sDetails is empty and Substring(0, -2)
 			// throws before any lock is taken.
-			string sDetails = details.Aggregate (string.Empty, (current, d) => current + d.Replace(debugMsgDetailsReplace, string.Empty) + ", ");
+			string sDetails = quickLockConsumers.Aggregate (string.Empty, (current, d) => current + d.Replace(debugMsgDetailsReplace, string.Empty) + ", ");
 			sDetails = sDetails.Substring (0, sDetails.Length - 2);
 
 			string id = String.Format ("{0} {1} ({2})", fromWhere, category, sDetails);
@@ -85,10 +86,10 @@ namespace IXBENO.Mobile {
 					// Blocks while any requested detail is already held in this category.
 					// Otherwise every detail is claimed in the same locked step, so two callers
 					// cannot both pass.
-					loop = ResourceLocks[category].Any(r => details.Any (d => d.ToLower() == r.ToLower()));
+					loop = ResourceLocks[category].Any(r => quickLockConsumers.Any (d => d.ToLower() == r.ToLower()));
 
 					if (!loop) {
-						ResourceLocks [category].AddRange (details);
+						ResourceLocks [category].AddRange (quickLockConsumers);
 					}
 				}
 				if (loop) {
@@ -105,7 +106,7 @@ namespace IXBENO.Mobile {
 			{
 				// The work runs on the calling thread. An exception from it is logged and not
 				// rethrown, so the caller cannot tell whether it succeeded.
-				new System.Threading.Tasks.Task (work).RunSynchronously();
+				new System.Threading.Tasks.Task (action).RunSynchronously();
 			}
 			catch(Exception ex)
 			{
@@ -117,7 +118,7 @@ namespace IXBENO.Mobile {
 				{
 					// Removes every entry equal to a requested detail, including any duplicates
 					// added under the same name.
-					ResourceLocks[category].RemoveAll (d => details.Any (d2 => d2.ToLower() == d.ToLower()));
+					ResourceLocks[category].RemoveAll (d => quickLockConsumers.Any (d2 => d2.ToLower() == d.ToLower()));
 				}
 			}
 		}

@@ -1,6 +1,5 @@
 using IXBENO.Mobile.Helpers;
 using IXBENO.Mobile.Service.Models;
-using IXBENO.Mobile.Service.Models.System;
 using IXBENO.Mobile.Service.Models.Vehicle;
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-using Injection;
+using static IXBENO.Mobile.Injection;
 using Xamarin.Forms;
 
 namespace IXBENO.Mobile.CustomControls

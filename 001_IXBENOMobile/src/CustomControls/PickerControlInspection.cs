@@ -2,7 +2,7 @@ namespace IXBENO.Mobile.CustomControls
 {
     using System;
     using Helpers;
-    using Injection;
+    using static IXBENO.Mobile.Injection;
     using Xamarin.Forms;
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IXBENO.Mobile.Service.Models.Vehicle.MobileDispositionCodes;
+using static IXBENO.Mobile.Service.Models.Vehicle.MobileDispositionCodes;
 using IXBENO.Mobile.Service.Models.Vehicle;
 
 namespace IXBENO.Mobile.Helpers

@@ -106,7 +106,7 @@ namespace IXBENO.Mobile.Helpers
 		/// Unselected comes first, so good is ignored unless selected is true. A selected button is
 		/// red when not good and green when good.
 		/// </summary>
-		public static Color HighlightedBackgroundColour(Type t, bool selected, bool good)
+		public static Color HighlightedBackgroundColour(Type t, bool selected, bool good = false)
 		{
 			if (t == typeof(Button))
 			{

@@ -5,7 +5,7 @@ namespace IXBENO.Mobile.Helpers
 	/// </summary>
 	public interface IDimensionHelper
 	{
-		int GetDimensionInDpi(int pixels);
+		int GetDimensionInDpi(double pixels);
 		int GetPixelsFromDpi(int dpi);
 		double GetLabelSize();
 	}

@@ -1,4 +1,4 @@
-using Injection;
+using static IXBENO.Mobile.Injection;
 using IXBENO.Mobile.CustomControls;
 using IXBENO.Mobile.Pages;
 using IXBENO.Mobile.Service.Models.Vehicle;
@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Xamarin.Forms;
-using XLabs.Forms;
 
 namespace IXBENO.Mobile.Helpers
 {
@@ -57,7 +56,7 @@ namespace IXBENO.Mobile.Helpers
         /// several entries match the predicate, Single throws. If nothing matches, SelectedIndex
         /// stays as it was.
         /// </summary>
-        public static void SetSelectedItem(Picker lst, string item, Func<string, bool> defaultItemPredicate)
+        public static void SetSelectedItem(this Picker lst, string item, Func<string, bool> defaultItemPredicate)
         {
             var itemFinal = item;
             if (item == "-1" && lst.Items.Any(defaultItemPredicate))
@@ -86,7 +85,7 @@ namespace IXBENO.Mobile.Helpers
         /// them, it keeps its place and gets selected. Otherwise it is put first and left
         /// unselected.
         /// </summary>
-        public static void BindList<T>(Picker picker, IEnumerable<T> data, string defaultItem)
+        public static void BindList<T>(this Picker picker, IEnumerable<T> data, string defaultItem)
         {
             picker.Items.Clear();
             bool found = false;
@@ -106,7 +105,7 @@ namespace IXBENO.Mobile.Helpers
             if (found) SetSelectedItem(picker, defaultItem, (d) => d == defaultItem);
 
         }
-        public static void BindList<T>(Picker picker, IEnumerable<T> data, string defaultItem, Func<T, string> selector)
+        public static void BindList<T>(this Picker picker, IEnumerable<T> data, string defaultItem, Func<T, string> selector)
         {
             picker.Items.Clear();
             foreach (var l in GetList(data, defaultItem, selector))
@@ -128,7 +127,7 @@ namespace IXBENO.Mobile.Helpers
         /// Returns valueIfDefault when the picker is null, nothing is selected, or the selected
         /// text starts with the default prefix once leading and trailing spaces are trimmed.
         /// </summary>
-        public static string GetSelectedListItem(Picker pick, string valueIfDefault, string defaultItemTextStartsWith)
+        public static string GetSelectedListItem(this Picker pick, string valueIfDefault, string defaultItemTextStartsWith)
         {
             if (pick == null || pick.SelectedIndex == -1 || pick.Items[pick.SelectedIndex].Trim().StartsWith(defaultItemTextStartsWith))
                 return valueIfDefault;
@@ -162,20 +161,20 @@ namespace IXBENO.Mobile.Helpers
 
         /// <summary>
         /// Null layout options fall back to Fill. The font size is the standard label size times
-        /// sizeFactor, so 1.5 gives half again as large.
+        /// fontSize, so 1.5 gives half again as large.
         /// </summary>
-        public static Label Label(string txt, LayoutOptions? horiz = null, LayoutOptions? vert = null, bool isVisible = true, double sizeFactor = 1d, FontAttributes? fontStyle = null, Color? overrideColour = null)
+        public static Label Label(string txt, LayoutOptions? horiz = null, LayoutOptions? vert = null, bool isVisible = true, double fontSize = 1d, FontAttributes? fontAttributes = null, Color? textColoured = null)
         {
 
             var c = new Label
             {
                 Text = txt,
-                FontSize = Dimension.GetLabelSize() * sizeFactor,
+                FontSize = Dimension.GetLabelSize() * fontSize,
                 IsVisible = isVisible,
                 HorizontalOptions = horiz ?? LayoutOptions.Fill,
                 VerticalOptions = vert ?? LayoutOptions.Fill,
-                TextColor = overrideColour ?? Colour(typeof(Label)),
-                FontAttributes = fontStyle ?? FontAttributes.None
+                TextColor = textColoured ?? Colour(typeof(Label)),
+                FontAttributes = fontAttributes ?? FontAttributes.None
             };
             c.VerticalTextAlignment = TextAlignment.Center;
             return c;
@@ -196,17 +195,17 @@ namespace IXBENO.Mobile.Helpers
         /// A select button gets its colour from the selected state. Any other button gets the plain
         /// button background.
         /// </summary>
-        public static Button Button(string txt, bool isSelectButton = false, bool isSelected = false, string styleId = null)
+        public static Button Button(string txt, bool pressed = false, bool isSelected = false, string id = null)
         {
             var b = new Button
             {
                 Text = txt,
                 FontSize = Dimensions.LabelSize,
                 TextColor = Colour(typeof(Button)),
-                StyleId = styleId,
+                StyleId = id,
                 BorderRadius = 2
             };
-            if (isSelectButton)
+            if (pressed)
                 SetSelectButtonValue(b, isSelected);
             else
                 b.BackgroundColor = BackgroundColour(typeof(Button));
@@ -246,7 +245,7 @@ namespace IXBENO.Mobile.Helpers
             };
         }
 
-        public static void SetSelectButtonValue(Button btn, bool isSelected)
+        public static void SetSelectButtonValue(this Button btn, bool isSelected)
         {
             btn.BackgroundColor = SelectedBackgroundColour(typeof(Button), isSelected);
         }

@@ -5,9 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using IXBENO.Mobile.Helpers;
-using IXBENO.Mobile.Service.Models.AppraisalSalesSummary;
 using IXBENO.Mobile.Service.Models.AuctionBidInfo;
-using IXBENO.Mobile.Service.Models.CodeList;
 using IXBENO.Mobile.Service.Models.Vehicle;
 using Xamarin.Forms;
 

@@ -1,7 +1,6 @@
 using IXBENO.Mobile.CustomControls;
 using IXBENO.Mobile.Helpers;
 using IXBENO.Mobile.Service.Models.Vehicle;
-using IXBENO.Mobile.ViewModels;
 using IXBENO.Mobile.Views;
 using System;
 using System.Collections.Generic;
@@ -240,7 +239,7 @@ namespace IXBENO.Mobile.Pages
             }
             catch (Exception e)
             {
-                DiskCache.LogError($"{nameof(VisualInspection)}.BindData()", e);
+                DiskCache.LogError($"{nameof(InspectionXaml)}.BindData()", e);
             }
         }
 
@@ -404,7 +403,7 @@ namespace IXBENO.Mobile.Pages
                         }
                         catch (Exception exception)
                         {
-                            DiskCache.LogError($"{nameof(VisualInspection)}.ExteriorDamageTypes.damageTypeClick()", exception);
+                            DiskCache.LogError($"{nameof(InspectionXaml)}.ExteriorDamageTypes.damageTypeClick()", exception);
                         }
                     };
                     buttons.Add(button);
@@ -452,7 +451,7 @@ namespace IXBENO.Mobile.Pages
             }
             catch (Exception exc)
             {
-                DiskCache.LogError($"{nameof(VisualInspection)}.{nameof(PickerControlExterior_OnClicked)}()", exc);
+                DiskCache.LogError($"{nameof(InspectionXaml)}.{nameof(PickerControlExterior_OnClicked)}()", exc);
             }
         }
 
@@ -537,7 +536,7 @@ namespace IXBENO.Mobile.Pages
             }
             catch (Exception exc)
             {
-                DiskCache.LogError($"{nameof(VisualInspection)}.{nameof(PickerControlInterior_OnClicked)}()", exc);
+                DiskCache.LogError($"{nameof(InspectionXaml)}.{nameof(PickerControlInterior_OnClicked)}()", exc);
             }
         }
 
@@ -624,7 +623,7 @@ namespace IXBENO.Mobile.Pages
                         }
                         catch (Exception exception)
                         {
-                            DiskCache.LogError($"{nameof(VisualInspection)}.ExteriorDamageTypes.damageTypeClick()", exception);
+                            DiskCache.LogError($"{nameof(InspectionXaml)}.ExteriorDamageTypes.damageTypeClick()", exception);
                         }
                     };
                     buttons.Add(button);
@@ -687,7 +686,7 @@ namespace IXBENO.Mobile.Pages
                                 }
                                 catch (Exception exception)
                                 {
-                                    DiskCache.LogError($"{nameof(VisualInspection)}.OptionalExtraChoices.ExtraChoiceClick()", exception);
+                                    DiskCache.LogError($"{nameof(InspectionXaml)}.OptionalExtraChoices.ExtraChoiceClick()", exception);
                                 }
                             };
                             layoutChoices.Children.Add(button);
@@ -740,7 +739,7 @@ namespace IXBENO.Mobile.Pages
             }
             catch (Exception exc)
             {
-                DiskCache.LogError($"{nameof(MechanicalInspection)}.ShowDetails({(btnSender as PickerControlInspection).StyleId})", exc);
+                DiskCache.LogError($"{nameof(InspectionXaml)}.ShowDetails({(btnSender as PickerControlInspection).StyleId})", exc);
             }
         }
 
@@ -760,7 +759,7 @@ namespace IXBENO.Mobile.Pages
             }
             catch (Exception e)
             {
-                DiskCache.LogError($"{nameof(VisualInspection)}.{nameof(Save)}()", e);
+                DiskCache.LogError($"{nameof(InspectionXaml)}.{nameof(Save)}()", e);
             }
         }
 

@@ -3,8 +3,6 @@ using IXBENO.Mobile.Helpers;
 using IXBENO.Mobile.Service;
 using IXBENO.Mobile.Service.Models;
 using IXBENO.Mobile.Service.Models.Vehicle;
-using IXBENO.Mobile.ViewModel;
-using IXBENO.Mobile.Service.Models.Damages;
 
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ namespace IXBENO.Mobile.Pages
     using System.Threading.Tasks;
     using CustomControls;
     using Helpers;
-    using Injection;
+    using static IXBENO.Mobile.Injection;
     using IXBENO.Mobile.Service.Models.Vehicle;
     using Service.Models.DecodeCache;
     using Views;

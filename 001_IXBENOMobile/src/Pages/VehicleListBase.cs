@@ -4,10 +4,9 @@ namespace IXBENO.Mobile.Pages
 	using System.Linq;
 	using System.Threading.Tasks;
 	using Helpers;
-	using Injection;
+	using static IXBENO.Mobile.Injection;
 	using Service;
 	using Service.Models.Vehicle;
-	using Service.Models.Vehicle.MobileDispositionCodes;
 	using Views;
 	using Xamarin.Forms;
 

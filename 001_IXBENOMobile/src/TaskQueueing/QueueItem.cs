@@ -23,7 +23,7 @@ namespace IXBENO.Mobile.TaskQueueing {
             {
                 // Only decode cache requests are marked as not needing a data connection. Every
                 // other type requires one.
-                case QueueItemTypeEnum.DecodeCacheRequest:
+                case QueueItemTypeEnum.Download_DecodeData:
                     RequiresDataConnection = false;
                     break;
                 default:
