@@ -280,7 +280,7 @@ namespace IXBENO.Mobile
 						LiveInventoryId = v.LiveInventoryId,
 						Customer = v.Customer
 					}).Item1;
-					DiskCache.VehiclePushQueue.RemoveItem(item);
+					if (ret != null) DiskCache.VehiclePushQueue.RemoveItem(item);
 					return ret;
 				}
 			}
@@ -317,7 +317,7 @@ namespace IXBENO.Mobile
 						LiveInventoryId = v.LiveInventoryId,
 						Details = v.Details
 					}).Item1;
-					DiskCache.VehiclePushQueue.RemoveItem(item);
+					if (ret != null) DiskCache.VehiclePushQueue.RemoveItem(item);
 					return ret;
 				}
 			}
@@ -354,7 +354,7 @@ namespace IXBENO.Mobile
 						LiveInventoryId = v.LiveInventoryId,
 						Disclosures = v.Disclosures
 					}).Item1;
-					DiskCache.VehiclePushQueue.RemoveItem(item);
+					if (ret != null) DiskCache.VehiclePushQueue.RemoveItem(item);
 					return ret;
 				}
 			}
@@ -393,7 +393,7 @@ namespace IXBENO.Mobile
 						InteriorInspection = v.InteriorInspection,
 						MechanicalInspection = v.MechanicalInspection
 					}).Item1;
-					DiskCache.VehiclePushQueue.RemoveItem(item);
+					if (ret != null) DiskCache.VehiclePushQueue.RemoveItem(item);
 					return ret;
 				}
 			}
@@ -715,7 +715,7 @@ namespace IXBENO.Mobile
 					}
 					if (!task.Wait(TimeSpan.FromSeconds(retrySeconds)))
 					{
-						DiskCache.LogError("Waiting longer than " + retrySeconds + " seconds in MobileService.Call (" + typeof(T).Name + "). Giving up on life.");
+						if (typeof(T).FullName != typeof(ErrorReportRequest).FullName) DiskCache.LogError("Waiting longer than " + retrySeconds + " seconds in MobileService.Call (" + typeof(T).Name + "). Giving up on life.");
 						throw new TimeoutException("MobileService.Call<" + typeof(T).Name + ">() Timeout.");
 					}
 				}

@@ -52,7 +52,7 @@ namespace IXBENO.Mobile.Droid
 		void InitInjection(){
 			Injection.IO = new IOProvider ();
 			Injection.Encryption = new EncryptionProvider ();
-			Injection.Utilities = new Utilities ();
+			Injection.Utilities = new IXBENO.Mobile.Droid.Helpers.Utilities ();
 			Injection.Dimension = new DimensionHelper ();
 			Injection.Http = new HttpProvider ();
 			Injection.ImageProvider = new ImageProvider ();

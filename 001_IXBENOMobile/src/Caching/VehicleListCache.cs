@@ -9,7 +9,7 @@ using IXBENO.Mobile.TaskQueueing;
 namespace IXBENO.Mobile.Caching
 {
 	/// <summary>
-	/// Holds one user's full vehicle list on disk plus two filtered copies, the last 14 days and
+	/// Holds one user's full vehicle list on disk plus two filtered copies, the last week and
 	/// the last month, which are rebuilt from the full list whenever it is newer.
 	/// </summary>
 	public class VehicleListCache
@@ -143,10 +143,9 @@ namespace IXBENO.Mobile.Caching
 			// Reads the property rather than the field, so an unloaded full list is loaded first.
 			// Every caller has already filled Content, which keeps this from recursing.
 			var tempAll = VehicleListCacheAll;
-			// Vehicles without Details are kept in both filtered lists. The window is 14 days, so
-			// the "OneWeek" copy actually covers two weeks.
+			// Vehicles without Details are kept in both filtered lists.
 			_vehicleListCacheOneWeek.Content = tempAll.Content
-				.Where(v => v.Details == null || v.Details.ServerCreatedDate >= DateTime.Now.AddDays(-14)).ToList();
+				.Where(v => v.Details == null || v.Details.ServerCreatedDate >= DateTime.Now.AddDays(-7)).ToList();
 
 			_vehicleListCacheOneMonth.Content = tempAll.Content
 				.Where(v => v.Details == null || v.Details.ServerCreatedDate >= DateTime.Now.AddMonths(-1)).ToList();

@@ -25,7 +25,7 @@ namespace IXBENO.Mobile.Caching
 		public int TimesFailed { get; set; }
 		public int TimesRescheduled { get; set; }
 		public string DisplayName { get; set; }
-		public bool IsUploading { get; set; }
+		[Newtonsoft.Json.JsonIgnore] public bool IsUploading { get; set; }
 
 		public VehiclePushQueueItem()
 		{
@@ -182,6 +182,7 @@ namespace IXBENO.Mobile.Caching
 								{
 									item.DateScheduledFor = DateTime.Now.AddMinutes(1);
 									item.TimesRescheduled++;
+									item.IsUploading = false;
 									if (item.TimesRescheduled <= 5)
 									{
 										EnqueueAndReplaceIfDuplicate(item);
@@ -189,23 +190,24 @@ namespace IXBENO.Mobile.Caching
 									else
 									{
 										DiskCache.LogError($"Abandoning item, it's been rescheduled too many times: vehicle ({item.SaveType}) to server. vehicle: {vehicle}");
+										RemoveItem(item);
 									}
 								}
 								else if (item.SaveType == typeof(SaveVehicleCustomerRequest).FullName)
 								{
-									MobileService.SaveVehicleCustomer(vehicle, item);
+									if (MobileService.SaveVehicleCustomer(vehicle, item) == null) throw new Exception("The service did not save it");
 								}
 								else if (item.SaveType == typeof(SaveVehicleDetailsRequest).FullName)
 								{
-									MobileService.SaveVehicleDetails(vehicle, item);
+									if (MobileService.SaveVehicleDetails(vehicle, item) == null) throw new Exception("The service did not save it");
 								}
 								else if (item.SaveType == typeof(SaveVehicleDisclosuresRequest).FullName)
 								{
-									MobileService.SaveVehicleDisclosures(vehicle, item);
+									if (MobileService.SaveVehicleDisclosures(vehicle, item) == null) throw new Exception("The service did not save it");
 								}
 								else if (item.SaveType == typeof(SaveVehicleInspectionRequest).FullName)
 								{
-									MobileService.SaveVehicleInspection(vehicle, item);
+									if (MobileService.SaveVehicleInspection(vehicle, item) == null) throw new Exception("The service did not save it");
 								}
 								else if (item.SaveType == typeof(SaveVehiclePhotoRequest).FullName)
 								{
@@ -215,7 +217,7 @@ namespace IXBENO.Mobile.Caching
 							catch (Exception e)
 							{
 								// An item is dropped after its 4th failure. Until then it stays in
-								// the queue and is still marked as uploading.
+								// the queue and is tried again a minute later.
 								item.TimesFailed++;
 								if (item.TimesFailed > 3)
 								{
@@ -229,6 +231,8 @@ namespace IXBENO.Mobile.Caching
 								else
 								{
 									DiskCache.LogError($"Error while flushing vehicle ({item.SaveType}) to server. vehicle: {(vehicle == null ? item.MobileGuid : vehicle.ToString())}", e);
+									item.DateScheduledFor = DateTime.Now.AddMinutes(1);
+									item.IsUploading = false;
 								}
 							}
 						}

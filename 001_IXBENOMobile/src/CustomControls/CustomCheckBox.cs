@@ -27,7 +27,7 @@ namespace IXBENO.Mobile.CustomControls
                 if (Checked == value) return;
 
                 SetValue(CheckedProperty, value);
-                this.CheckedChanged.Invoke(this, new XLabs.EventArgs<bool>(value));
+                this.CheckedChanged?.Invoke(this, new XLabs.EventArgs<bool>(value));
             }
         }
 

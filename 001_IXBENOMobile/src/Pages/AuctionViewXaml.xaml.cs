@@ -388,7 +388,7 @@ namespace IXBENO.Mobile.Pages
 						{
 							IXBENOApp.ShowLoading(false);
 							refreshTimer.Stop();
-							timer.Stop();
+							timer?.Stop();
 							refreshCount = 0;
 							AuctionPollOnce(manual: true);
 						}

@@ -647,7 +647,7 @@ namespace IXBENO.Mobile.Pages
                     // Specialized optional extra choices
                     var controlGroups = new Dictionary<string, List<string>>
                     {
-                        {"Overall_Condition", new List<string>
+                        {"Overall Condition", new List<string>
                             {
                                 MobileInspectionMechanicalConditionType.Tires_New.ToString(),
                                 MobileInspectionMechanicalConditionType.Tires_Lot_ready_ready_for_retail.ToString(),

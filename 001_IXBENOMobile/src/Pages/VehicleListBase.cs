@@ -372,8 +372,7 @@ namespace IXBENO.Mobile.Pages
 										VIN = v.Details?.Vin
 									}).ToList();
 
-				// One item can be added more than once when several fields match. A VIN that
-				// matches the summary adds that item twice.
+				// An item that matches in several fields is listed once.
 				if (!string.IsNullOrEmpty(searchData))
 				{
 					// Do a Search
@@ -384,7 +383,7 @@ namespace IXBENO.Mobile.Pages
 					results.AddRange(toBind.Where(x => x.AppraisalStatus.IndexOf(searchData, StringComparison.CurrentCultureIgnoreCase) > -1));
 					results.AddRange(toBind.Where(x => x.AppraisalDate.IndexOf(searchData, StringComparison.CurrentCultureIgnoreCase) > -1));
 
-					toBind = results;
+					toBind = results.Distinct().ToList();
 				}
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Android.Content.Res;
 using Android.Graphics;
 using Android.Media;
 using Android.Util;
