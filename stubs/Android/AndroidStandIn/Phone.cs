@@ -67,7 +67,8 @@ namespace AndroidStandIn
 			return UiThread.Invoke(func);
 		}
 
-		// Waits until the UI thread has run everything queued so far and, within the timeout, until nothing is queued.
+		// Waits until the UI thread has run everything queued so far and, within the timeout, until nothing is queued
+		// and no loading dialog shows (as a user waits for the spinner to go).
 		public static void WaitForIdle(TimeSpan timeout)
 		{
 			var deadline = DateTime.UtcNow + timeout;
@@ -77,7 +78,9 @@ namespace AndroidStandIn
 				var left = deadline - DateTime.UtcNow;
 				if (!UiThread.RunQueued(left > TimeSpan.Zero ? left : TimeSpan.Zero, out pending))
 					return;
-			} while (pending > 0 && DateTime.UtcNow < deadline);
+				if (pending == 0 && LoadingText != null)
+					Thread.Sleep(50);
+			} while ((pending > 0 || LoadingText != null) && DateTime.UtcNow < deadline);
 		}
 
 		// The alert or action sheet waiting for an answer (the oldest first), else null.
