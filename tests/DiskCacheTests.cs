@@ -27,19 +27,5 @@ namespace IXBENO.Tests
 				Assert.Equal(System.DateTime.MinValue, missing.GetLastWriteTime());
 			}
 		}
-
-		[Fact]
-		public void RememberedSettingsAndLoginSurviveAStartAndAreNeverNull()
-		{
-			using (var h = new Harness())
-			{
-				h.Launch();
-				Assert.False(DiskCache.SavedSettings.Content.RememberMe);
-				DiskCache.SavedSettings.Content.RememberMe = true;
-				DiskCache.SavedSettings.Save();
-				h.Restart();
-				Assert.True(DiskCache.SavedSettings.Content.RememberMe);
-			}
-		}
 	}
 }

@@ -64,6 +64,8 @@ namespace IXBENO.Tests
 		{
 			foreach (var field in typeof(DiskCache).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
 				field.SetValue(null, null);
+			// The upload loop of the earlier start ends with its process on a phone.
+			typeof(IXBENO.Mobile.Caching.VehiclePushQueueCache).GetField("_vehicleUploadCheckTask", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 			Phone.LaunchMain(typeof(IXBENO.Mobile.Droid.MainActivity).Assembly);
 			Phone.WaitForIdle(TimeSpan.FromSeconds(10));
 			return Screen;

@@ -80,6 +80,8 @@ namespace IXBENO.Mobile
 			VehicleEditCache = new VehicleEditCache(Path.Combine(folder, "Vehicles"));
 			VehicleListCache = new VehicleListCache(Path.Combine(folder, "VehicleLists"), userId);
 			VehiclePushQueue = new VehiclePushQueueCache(env, storeId);
+			// the errors kept while the service could not be reached go up once the user is logged in
+			BackgroundTaskQueue.Push(new QueueItem(QueueItemTypeEnum.Upload_AllErrorReports, "Error reports", TaskQueuePriority.Normal).DoWork(UploadErrorReports));
 		}
 
 		public static string UrlToLocalFileName(string url)

@@ -166,12 +166,15 @@ namespace IXBENO.Mobile.Caching
                 else
                 {
                     // Runs in the background, so the caller returns before the file is written.
-                    // Exceptions inside are not caught by the surrounding catch.
+                    // Exceptions inside are not caught by the surrounding catch. The file is picked
+                    // again under the vehicle's lock, so a save that ran meanwhile is renamed, not doubled.
                     Task.Run(() =>
                     {
                         ResourceHelper.RunExclusively("VehicleEditCache.SaveVehicle", ResourceLockCategory.VehicleEditCache,
                             action: () =>
                             {
+                                file = this.GetFilesMatchingFilter(v.MobileGuid, v.LiveInventoryId).FirstOrDefault() ?? string.Empty;
+                                newFileName = GetFullFileNameForVehicle(v);
                                 if (!string.IsNullOrEmpty(file) && file != newFileName)
                                 {
                                     Injection.IO.DeleteFile(file);
@@ -179,7 +182,7 @@ namespace IXBENO.Mobile.Caching
 
                                 Injection.IO.WriteAllText(newFileName, CompressionHelper.Compress(v.ToJson()));
                             },
-                            quickLockConsumers: new[] { file, newFileName }
+                            quickLockConsumers: new[] { file, newFileName, v.MobileGuid }
                         );
 
                         // The file is written before the upload is queued, so the push always

@@ -16,7 +16,6 @@ namespace IXBENO.Mobile.Pages
         TabbedViewBase prevItem;
         public AppraisalInformation(Vehicle vehicle, bool isAppraisal)
         {
-            Init(vehicle);
             this.PropertyChanged += (sender, args) =>
             {
                 try
@@ -38,6 +37,8 @@ namespace IXBENO.Mobile.Pages
                     DiskCache.LogError(ex, "AppraisalInformation.PropertyChanged");
                 }
             };
+            // Subscribed before Init, so the page Init opens on is told that it appears.
+            Init(vehicle);
 
             // Leaving the whole carousel only notifies the disposition page, whichever step is
             // showing.

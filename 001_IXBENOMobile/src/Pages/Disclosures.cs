@@ -572,7 +572,7 @@ namespace IXBENO.Mobile.Pages {
                     case DisclosureQuestionType.YesNo:
                     case DisclosureQuestionType.YesNoNa:
                         if (value != null) {
-                            q.AnswerText = value == 1 ? "Yes" : "No";
+                            q.AnswerText = q.GetAnswerText();
                         }
                         
                         q.AnswerDetailText = details;

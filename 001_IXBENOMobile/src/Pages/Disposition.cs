@@ -392,7 +392,7 @@ namespace IXBENO.Mobile.Pages
 							if (!hasErrors)
 							{
 								var overallCondition =
-									DiskCache.AppraisalLookups.Content.MechanicalConditionTypeNames.SingleOrDefault (ct => ct.Key == UIHelpers.GetButtonListSelectedItem (layoutTireConditions.Children)).Value;
+									DiskCache.AppraisalLookups.Content.MechanicalConditionTypeNames.SingleOrDefault (ct => ct.Key == vehicle.MechanicalInspection.Single (mt => mt.Type == "Tires").OptionalExtraChoices.Single (oec => oec.ControlGroup == "Overall Condition").Selected).Value;
 								
 								IXBENOApp.ShowLoading (true, "Launching Auction...");
 

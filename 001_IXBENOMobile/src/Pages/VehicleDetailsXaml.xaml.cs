@@ -2196,6 +2196,12 @@ namespace IXBENO.Mobile.Pages
             {
                 try
                 {
+                    // With exactly one transmission on offer, it is written to the vehicle without
+                    // the user picking it, and shown as picked.
+                    if (transmissionList.Count == 1 && transmissionList[0] != vehicle.Details.SelectedTransmission)
+                    {
+                        vehicle.Details.SelectedTransmission = transmissionList[0];
+                    }
                     // The selection is cut to the part before the first "|" because that is the
                     // only part the picker lists.
                     var selected = string.IsNullOrEmpty(vehicle.Details.SelectedTransmission)
@@ -2209,12 +2215,6 @@ namespace IXBENO.Mobile.Pages
 
                     // Detached while the list is rebuilt in code.
                     transmissionItem.ViewPicker.SelectedIndexChanged -= lstTransmission_SelectedIndexChanged;
-                    // With exactly one transmission on offer, it is written to the vehicle without
-                    // the user picking it.
-                    if (transmissionList.Count == 1 && transmissionList[0] != vehicle.Details.SelectedTransmission)
-                    {
-                        vehicle.Details.SelectedTransmission = transmissionList[0];
-                    }
                     transmissionItem.ViewPicker.BindList(transmissionList, transmissionDefault,
                         d => d.Split('|')[0]);
                     transmissionItem.ViewPicker.SetSelectedItem(selected ?? "-1", i => i == transmissionDefault);
@@ -2261,10 +2261,12 @@ namespace IXBENO.Mobile.Pages
                 try
                 {
                     // Buttons are matched by their StyleId with the "Equipment_" prefix removed.
+                    // The navigation CD question follows the equipment chosen.
                     UIHelpers.SelectButtonList(layoutEquipmentItems.Children, c => c.StyleId.Replace("Equipment_", string.Empty),
                         vehicle.Details?.Equipment != null && vehicle.Details.Equipment.Any()
                             ? vehicle.Details.Equipment.ToArray()
                             : new string[] {});
+                    DecideIfNavigationUpsellIsShown();
                 }
                 catch (Exception ex)
                 {

@@ -31,6 +31,9 @@ namespace AndroidStandIn
 			if (activityType == null || !typeof(Activity).IsAssignableFrom(activityType))
 				throw new ArgumentException("Not an activity: " + activityType, nameof(activityType));
 
+			// The phone's language and region, whatever the machine's are.
+			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-CA");
+
 			// A new start of the app: nothing that the OS showed over an earlier one is left on the screen.
 			lock (_dialogs)
 				_dialogs.Clear();

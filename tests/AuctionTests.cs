@@ -1,0 +1,106 @@
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using IXBENO.Mobile.Helpers;
+using IXBENO.Mobile.Service.Models.AuctionBidInfo;
+using IXBENO.Mobile.Service.Models.Vehicle;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace IXBENO.Tests
+{
+	public class AuctionTests
+	{
+		/// <summary>The user opens the vehicle, takes its required photos, answers the disclosures with their defaults, picks
+		/// the tires' condition (on the tab the commands go to), picks the auction length on the Disposition tab and launches.</summary>
+		static void Launch(Harness h, Vehicle vehicle, string length, params string[] tires)
+		{
+			InspectionTests.Open(h, vehicle);
+			h.Do("camera " + PhotoTests.Picture.Make(Path.Combine(h.Folder, "rear.jpg"), 6), "tap \"Drivers Side to rear\"",
+				"camera " + PhotoTests.Picture.Make(Path.Combine(h.Folder, "odometer.jpg"), 1), "tap Odometer",
+				"swipe Disclosures", "tap \"Default Values\"");
+			h.Do(tires);
+			h.Do("swipe Disposition", "pick \"1 Hour\" " + length, "tap Launch", "wait AuctionViewXaml");
+		}
+
+		/// <summary>A bid from another dealer, as the service takes it.</summary>
+		static void Bid(Harness h, Vehicle vehicle, string dealer, int amount)
+		{
+			using (var client = new HttpClient())
+			{
+				var body = "{\"LiveInventoryId\":" + vehicle.LiveInventoryId + ",\"Dealer\":\"" + dealer + "\",\"Amount\":" + amount + "}";
+				Assert.True(client.PostAsync(h.ServiceUrl + "/Bids", new StringContent(body, Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
+			}
+		}
+
+		static JObject AuctionOnTheService(Harness h, Vehicle vehicle) =>
+			JObject.Parse(File.ReadAllText(Path.Combine(h.Store, "auctions", vehicle.LiveInventoryId + ".json")));
+
+		[Fact]
+		public void ALaunchIsHeldByTheServiceWithTheTiresConditionOfTheInspection()
+		{
+			using (var h = new Harness())
+			{
+				var vehicle = InspectionTests.OnTheService(h, 600301, "Gus", "Hale");
+				Launch(h, vehicle, "\"20 Minutes\"", "swipe InspectionXaml", "tap btnMechanical", "tap Tires", "tap Tires_Need_replacing", "tap \"SAVE & CLOSE\"");
+
+				Harness.Eventually(() => InspectionTests.Stored(h, vehicle)?.AuctionDetails != null);
+				InspectionTests.AllSent();
+				var details = InspectionTests.Stored(h, vehicle).AuctionDetails;
+				Assert.Equal(20, details.AuctionLengthInMinutes);
+				Assert.Equal("Need replacing", details.TireConditionText);
+				h.Do("wait \"Appraisal Auction\"");
+			}
+		}
+
+		[Fact]
+		public void BookItBooksTheVehicleToTheHighBidder()
+		{
+			using (var h = new Harness())
+			{
+				var vehicle = InspectionTests.OnTheService(h, 600302, "Ida", "Jones");
+				Launch(h, vehicle, "\"20 Minutes\"", "swipe Disposition", "tap Tires_New");
+				Bid(h, vehicle, "Maple Auto", 5000);
+				Bid(h, vehicle, "Lakeside Cars", 5500);
+				Bid(h, vehicle, "Low Ball Motors", 5200);
+
+				var screen = h.Do("wait \"Book It\"");
+				Assert.Contains("\"$5,500\"", screen);
+				h.Do("tap \"Book It\"", "answer YES", "wait Booked");
+				InspectionTests.AllSent();
+
+				Assert.Equal("New", (string)AuctionOnTheService(h, vehicle)["Launch"]["TiresOverallCondition"]);
+				Assert.Equal("Lakeside Cars", (string)AuctionOnTheService(h, vehicle)["BookedTo"]);
+				Assert.Equal(5500, (int)AuctionOnTheService(h, vehicle)["BookedAmount"]);
+			}
+		}
+
+		static Vehicle WithSummary(MobileAuctionBidSummaryDataDto summary, string dispositionCode = null) => new Vehicle
+		{
+			Details = new VehicleDetails { StatusInfo = new MobileVehicleStatusInfo { DispositionCode = dispositionCode } },
+			BidSummaryData = summary
+		};
+
+		[Fact]
+		public void AVehicleIsOnAuctionWhileTimeRemainsOrItIsLaunching()
+		{
+			Assert.False(AuctionHelpers.IsVehicleOnAuction(null));
+			Assert.False(AuctionHelpers.IsVehicleOnAuction(WithSummary(null)));
+			Assert.True(AuctionHelpers.IsVehicleOnAuction(WithSummary(new MobileAuctionBidSummaryDataDto { TimeRemainingInSeconds = 90, TimeRemaining = "00:01:30" })));
+			Assert.True(AuctionHelpers.IsVehicleOnAuction(WithSummary(new MobileAuctionBidSummaryDataDto { TimeRemaining = "Launching..." })));
+			Assert.False(AuctionHelpers.IsVehicleOnAuction(WithSummary(new MobileAuctionBidSummaryDataDto { TimeRemaining = "Auction ended" })));
+		}
+
+		[Fact]
+		public void AnActiveDispositionCodeOrABookingKeepsTheAuctionTab()
+		{
+			var notLaunched = new MobileAuctionBidSummaryDataDto { TimeRemaining = "Not launched", IsBookingTimeExpired = true };
+			Assert.False(AuctionHelpers.HasAuctionedStatuses(WithSummary(notLaunched, "")));
+			Assert.True(AuctionHelpers.HasAuctionedStatuses(WithSummary(notLaunched, "LiveNet")));
+			Assert.False(AuctionHelpers.IsVehicleInHoldingPatternOrBooked(WithSummary(notLaunched)));
+			Assert.True(AuctionHelpers.IsVehicleInHoldingPatternOrBooked(WithSummary(new MobileAuctionBidSummaryDataDto { TimeRemaining = "Auction ended" })));
+			Assert.True(AuctionHelpers.IsVehicleInHoldingPatternOrBooked(WithSummary(new MobileAuctionBidSummaryDataDto { IsBookingTimeExpired = true, IsBooked = true })));
+		}
+	}
+}
