@@ -79,7 +79,8 @@ namespace IXBENO.Tests
 			foreach (var command in commands)
 			{
 				var error = DeviceStandIn.Program.Run(command);
-				Assert.True(error == null, command + ": " + error + "\n" + Screen);
+				if (error != null)
+					Assert.Fail(command + ": " + error + "\n" + Screen);
 				Phone.WaitForIdle(TimeSpan.FromSeconds(10));
 			}
 			return Screen;

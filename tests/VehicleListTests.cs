@@ -67,10 +67,10 @@ namespace IXBENO.Tests
 
 		/// <summary>The user pulls the list down. The week and month lists are written in the background and the caches
 		/// keep their write time to the second, so a few seconds go by first, as they would on a phone.</summary>
-		static void PullToRefresh()
+		static void PullToRefresh(Harness h)
 		{
 			System.Threading.Thread.Sleep(3000);
-			Phone.RunOnUiThread(() => ((IListViewController)All(ListPage()).OfType<ListView>().Single()).SendRefreshing());
+			h.Do("swipe down");
 		}
 
 		[Fact]
@@ -103,7 +103,7 @@ namespace IXBENO.Tests
 
 				// pull to refresh brings what the service holds now
 				Seed(h, 700001, "2HGFE2F54TH123456", 0, "Honda", "Civic", Named("Jane", "Doe"));
-				PullToRefresh();
+				PullToRefresh(h);
 				Assert.Contains("Jane Doe", Rows(h, 3)[0]);
 				h.Do("tap One Week");
 				Assert.Contains("Jane Doe", Rows(h, 1).Single());
@@ -183,7 +183,7 @@ namespace IXBENO.Tests
 
 				Harness.Eventually(() => h.StoredVehicles().Single().Customer.LastName == "Lee");
 				h.Do("back", "wait View Appraisals");
-				PullToRefresh();
+				PullToRefresh(h);
 				Harness.Eventually(() => Rows(h.Screen).SingleOrDefault()?.Contains("| Ann Lee |") == true);
 				Harness.Eventually(() => !DiskCache.VehiclePushQueue.Contains(i => i.LiveInventoryId == 700021));
 			}

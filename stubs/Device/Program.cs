@@ -230,6 +230,15 @@ namespace DeviceStandIn
 
 		static string Swipe(string id)
 		{
+			if (id == "down")
+			{
+				// Pulls the list on the screen down, to refresh it.
+				var list = Collect().Nodes.Select(n => n.Element).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled);
+				if (list == null)
+					return "no list to pull down on the screen";
+				((IListViewController)list).SendRefreshing();
+				return null;
+			}
 			var carousel = Chain().OfType<CarouselPage>().LastOrDefault();
 			if (carousel == null)
 				return "no carousel on the screen";
