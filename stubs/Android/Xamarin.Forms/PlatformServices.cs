@@ -108,9 +108,10 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
+		// The app's own store (UriImageSource keeps its downloaded images there), a folder in the device storage.
 		public IIsolatedStorageFile GetUserStoreForApplication()
 		{
-			throw new NotSupportedException("The stand-in phone has no isolated storage.");
+			return new IsolatedStorage(Path.Combine(Phone.StorageFolder, ".isolated"));
 		}
 
 		public void OpenUriAction(Uri uri)
@@ -224,5 +225,34 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			return new ResourceDictionary();
 		}
+	}
+
+	internal class IsolatedStorage : IIsolatedStorageFile
+	{
+		private readonly string _root;
+
+		public IsolatedStorage(string root)
+		{
+			_root = root;
+			Directory.CreateDirectory(root);
+		}
+
+		private string Full(string path) => Path.Combine(_root, path);
+
+		public Task CreateDirectoryAsync(string path)
+		{
+			Directory.CreateDirectory(Full(path));
+			return Task.CompletedTask;
+		}
+
+		public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+		public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
 	}
 }
