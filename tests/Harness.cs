@@ -17,6 +17,7 @@ using System.Net.Http;
 using System.Threading;
 using AndroidStandIn;
 using IXBENO.Mobile;
+using IXBENO.Mobile.Caching;
 using IXBENO.Mobile.Service.Models.Vehicle;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -62,10 +63,18 @@ namespace IXBENO.Tests
 		/// <summary>The phone starts the app, as after power on: nothing of an earlier start is kept in memory.</summary>
 		public string Launch()
 		{
+			// The upload loop of the earlier start ends with its process on a phone: it finds its queue empty in memory
+			// (the queue's file stays as it is) and a new loop may start.
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			if (DiskCache.VehiclePushQueue != null)
+			{
+				var file = (DiskCacheFile<List<VehiclePushQueueItem>>)typeof(VehiclePushQueueCache).GetField("_vehiclePushQueue", flags).GetValue(DiskCache.VehiclePushQueue);
+				lock (typeof(VehiclePushQueueCache).GetField("VehicleUploadCheckLock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))
+					file.Content = new List<VehiclePushQueueItem>();
+			}
+			typeof(VehiclePushQueueCache).GetField("_vehicleUploadCheckTask", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 			foreach (var field in typeof(DiskCache).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
 				field.SetValue(null, null);
-			// The upload loop of the earlier start ends with its process on a phone.
-			typeof(IXBENO.Mobile.Caching.VehiclePushQueueCache).GetField("_vehicleUploadCheckTask", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 			Phone.LaunchMain(typeof(IXBENO.Mobile.Droid.MainActivity).Assembly);
 			Phone.WaitForIdle(TimeSpan.FromSeconds(10));
 			return Screen;

@@ -465,7 +465,13 @@ namespace IXBENO.Stubs.MobileService
 			return folder;
 		}
 
-		static void Write(string path, object o) => File.WriteAllText(path, o.ToJson());
+		// Written beside and moved in place, so a reader never sees half a file.
+		static void Write(string path, object o)
+		{
+			var temporary = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+			File.WriteAllText(temporary, o.ToJson());
+			File.Move(temporary, path, true);
+		}
 
 		static T Read<T>(string path) where T : class => File.Exists(path) ? File.ReadAllText(path).FromJson<T>() : null;
 
