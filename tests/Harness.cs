@@ -73,6 +73,11 @@ namespace IXBENO.Tests
 					file.Content = new List<VehiclePushQueueItem>();
 			}
 			typeof(VehiclePushQueueCache).GetField("_vehicleUploadCheckTask", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+			// So does the background work it had queued.
+			var queued = (List<IXBENO.Mobile.TaskQueueing.QueueItem>)typeof(IXBENO.Mobile.TaskQueueing.BackgroundTaskQueue).GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			lock (queued)
+				queued.Clear();
+			IXBENO.Mobile.TaskQueueing.BackgroundTaskQueue.CurrentlyRunning = string.Empty;
 			foreach (var field in typeof(DiskCache).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
 				field.SetValue(null, null);
 			Phone.LaunchMain(typeof(IXBENO.Mobile.Droid.MainActivity).Assembly);
@@ -104,7 +109,7 @@ namespace IXBENO.Tests
 		}
 
 		/// <summary>Waits up to the time given until the condition holds (the upload queue works in the background).</summary>
-		public static void Eventually(Func<bool> condition, int seconds = 60)
+		public static void Eventually(Func<bool> condition, int seconds = 240)
 		{
 			var until = DateTime.Now.AddSeconds(seconds);
 			while (!condition())

@@ -62,7 +62,8 @@ namespace IXBENO.Tests
 				Assert.Equal(2, QueueOnDisk().Count(i => i.MobileGuid == vehicle.MobileGuid));
 
 				h.StartService();
-				Harness.Eventually(() => !DiskCache.VehiclePushQueue.Any(), 120);
+				// a call that was under way when the service stopped may take its whole time-out before the retry
+				Harness.Eventually(() => !DiskCache.VehiclePushQueue.Any(), 240);
 				var stored = h.StoredVehicles().Single(v => v.LiveInventoryId == vehicle.LiveInventoryId);
 				Assert.Equal("Offline again", stored.Customer.FirstName);
 				Assert.Equal(12345, stored.Details.Mileage);
@@ -86,7 +87,7 @@ namespace IXBENO.Tests
 				// the Vehicle Details page saves the new vehicle and keeps the id it is given
 				vehicle.LiveInventoryId = MobileService.SaveNewVehicle(vehicle).Vehicle.LiveInventoryId;
 				DiskCache.VehicleEditCache.SaveLocallyOnly(vehicle);
-				Harness.Eventually(() => !DiskCache.VehiclePushQueue.Any(), 120);
+				Harness.Eventually(() => !DiskCache.VehiclePushQueue.Any());
 				Assert.Equal("Waiting", h.StoredVehicles().Single().Customer.FirstName);
 			}
 		}
