@@ -21,6 +21,12 @@ namespace IXBENO.Tests
 				"camera " + PhotoTests.Picture.Make(Path.Combine(h.Folder, "odometer.jpg"), 1), "tap Odometer",
 				"swipe Disclosures", "tap \"Default Values\"");
 			h.Do(tires);
+			// Launch waits until the upload queue has sent the photos, the disclosures and the inspection; the queue gets the
+			// time it takes, not the phone's wait.
+			Harness.Eventually(() => InspectionTests.Stored(h, vehicle) is Vehicle stored
+				&& new[] { "Drivers Side to rear", "Odometer" }.All(name => stored.VehiclePhotos?.Any(p => p.Name == name) == true)
+				&& stored.Disclosures?.Any() == true);
+			InspectionTests.AllSent();
 			h.Do("swipe Disposition", "pick \"1 Hour\" " + length, "tap Launch", "wait AuctionViewXaml");
 		}
 
