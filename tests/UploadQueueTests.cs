@@ -35,7 +35,7 @@ namespace IXBENO.Tests
 		static List<ErrorReportRequest> ErrorsOnTheService(Harness h)
 		{
 			var folder = Path.Combine(h.Store, "errors");
-			return Directory.Exists(folder) ? Directory.GetFiles(folder).Select(f => File.ReadAllText(f).FromJson<ErrorReportRequest>()).ToList() : new List<ErrorReportRequest>();
+			return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json").Select(f => File.ReadAllText(f).FromJson<ErrorReportRequest>()).ToList() : new List<ErrorReportRequest>();
 		}
 
 		[Fact]
