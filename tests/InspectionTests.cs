@@ -121,6 +121,30 @@ namespace IXBENO.Tests
 			}
 		}
 
+		[Fact]
+		public void AVehicleOpenedAfterAnotherGetsItsOwnBlankDisclosuresAndInspection()
+		{
+			using (var h = new Harness())
+			{
+				var first = OnTheService(h, 600103, "Hal", "Ives");
+				var second = OnTheService(h, 600104, "Ivy", "Jones");
+				Open(h, first);
+				h.Do("swipe Disclosures", "wait 1_YesNo", "type 6 Spare tire missing",
+					"swipe InspectionXaml", "wait Upholstery_Front", "tap Carpet_Rear", "pick Clean Minor repair", "tap \"SAVE & CLOSE\"", "swipe Disposition");
+				Harness.Eventually(() => Stored(h, first) is Vehicle v && v.Disclosures?.Single(d => d.QuestionId == 6).Details == "Spare tire missing"
+					&& v.InteriorInspection?.Single(i => i.Type == "Carpet_Rear").State == "Minor_repair");
+				AllSent();
+
+				h.Do("back", "wait \"Ivy Jones\"", "tap \"Ivy Jones\"", "wait Photos", "swipe Disclosures", "wait 1_YesNo", "swipe InspectionXaml", "swipe Disposition");
+				Harness.Eventually(() => Stored(h, second) is Vehicle v && v.Disclosures != null && v.InteriorInspection != null);
+				AllSent();
+				var stored = Stored(h, second);
+				Assert.All(stored.Disclosures, d => Assert.Null(d.Details));
+				Assert.All(stored.InteriorInspection, i => Assert.Equal("Clean", i.State));
+				Assert.Equal("Spare tire missing", Stored(h, first).Disclosures.Single(d => d.QuestionId == 6).Details);
+			}
+		}
+
 		static DisclosureQuestion Question(long id, string type, int explainValue = -1, long parent = -1, int? toggle = null) => new DisclosureQuestion
 		{
 			QuestionId = id, Type = type, Text = "Q" + id, Ordinal = (int)id, Value = -1, DefaultValue = type == "Text" ? -1 : 0,

@@ -58,16 +58,20 @@ namespace IXBENO.Mobile
 
 		/// <summary>
 		/// Made by Init for the logged in store. Content set to null is loaded again from the disk,
-		/// or from the service when the disk has none.
+		/// or from the service when the disk has none; one caller loads while the others wait, so the
+		/// file is written once, before any page has the Content.
 		/// </summary>
 		public static DiskCacheFile<LoadCachedAppraisalLookupsResponse> AppraisalLookups
 		{
 			get
 			{
-				if (_appraisalLookups.Content == null && _appraisalLookups.Load() == null)
+				lock (_appraisalLookups)
 				{
-					_appraisalLookups.Content = MobileService.LoadCachedAppraisalLookups();
-					_appraisalLookups.Save();
+					if (_appraisalLookups.Content == null && _appraisalLookups.Load() == null)
+					{
+						_appraisalLookups.Content = MobileService.LoadCachedAppraisalLookups();
+						_appraisalLookups.Save();
+					}
 				}
 				return _appraisalLookups;
 			}

@@ -448,6 +448,7 @@ namespace IXBENO.Mobile.Pages
 									};
 								}
 
+								DiskCache.AppraisalLookups.Content = null;
 								GoToVehicle(vehicle);
 							}
 							catch (Exception ex)
