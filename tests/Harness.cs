@@ -63,9 +63,17 @@ namespace IXBENO.Tests
 		/// <summary>The phone starts the app, as after power on: nothing of an earlier start is kept in memory.</summary>
 		public string Launch()
 		{
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			// Saves of the earlier start that still wait their turn for the vehicle's file (each tries once a second) are let
+			// finish first, so that none of them queues its upload in the new start.
+			if (DiskCache.VehicleEditCache != null)
+			{
+				var vehicles = (string)typeof(VehicleEditCache).GetField("_folder", flags).GetValue(DiskCache.VehicleEditCache);
+				Eventually(() => !Directory.Exists(vehicles)
+					|| Directory.GetFiles(vehicles).All(f => DateTime.UtcNow - File.GetLastWriteTimeUtc(f) > TimeSpan.FromSeconds(2)));
+			}
 			// The upload loop of the earlier start ends with its process on a phone: it finds its queue empty in memory
 			// (the queue's file stays as it is) and a new loop may start.
-			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 			if (DiskCache.VehiclePushQueue != null)
 			{
 				var file = (DiskCacheFile<List<VehiclePushQueueItem>>)typeof(VehiclePushQueueCache).GetField("_vehiclePushQueue", flags).GetValue(DiskCache.VehiclePushQueue);
