@@ -87,6 +87,8 @@ namespace IXBENO.Tests
 				h.Login();
 				Assert.Equal(new[] { "2026 Ford F-150 | " + DateTime.Now.AddDays(-10).ToDateString() + " |  -  | Bob Smith | Open" }, Rows(h, 1));
 				Assert.Equal("One Month", Highlighted());
+				// a vehicle that the device keeps with no thumbnail is listed as well
+				DiskCache.VehicleListCache.VehicleListCacheAll.Content.ForEach(v => v.Details.ThumbnailVehiclePhotoUrl = null);
 				h.Do("tap All");
 				Assert.Equal(new[] { "Ford F-150", "Toyota RAV4" }, Rows(h, 2).Select(r => r.Substring(5, r.IndexOf(" |") - 5)));
 				Assert.Equal("All", Highlighted());

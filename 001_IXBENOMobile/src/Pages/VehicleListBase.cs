@@ -368,7 +368,7 @@ namespace IXBENO.Mobile.Pages
 										AppraisalDate = v.Details == null ? DateTime.Now.ToDateString() : v.Details.ServerCreatedDate.ToDateString(),
 										AppraisalStatus = $"{(v.Details == null ? "New" : v.Details.Status)}".Trim(),
 										Customer = v.Customer == null ? "Inventory" : ((v.Customer.FirstName ?? string.Empty).Replace("Unknown", string.Empty) + " " + (v.Customer.LastName ?? string.Empty).Replace("Unknown", string.Empty)).Trim(),
-										ImageUrl = (v.Details == null ? string.Empty : v.Details.ThumbnailVehiclePhotoUrl).Replace("/Thumb/", "/").Replace("/thumb/", "/"),
+										ImageUrl = (v.Details == null ? string.Empty : v.Details.ThumbnailVehiclePhotoUrl ?? string.Empty).Replace("/Thumb/", "/").Replace("/thumb/", "/"),
 										VIN = v.Details?.Vin
 									}).ToList();
 
