@@ -339,9 +339,9 @@ namespace IXBENO.Mobile.Pages
 				}
 
 				// This relies on the checks running in this order. When the range is All, vehicles
-				// has not been assigned yet, so Any() is reached only if the week or month branch
-				// has already set vehicles.
-				if (currentViewRange == DateRangeOptions.One_Month || !vehicles.Any())
+				// still holds the list of the last pass, or null when All is chosen during the first
+				// load, which goes straight to the All list.
+				if (currentViewRange == DateRangeOptions.One_Month || (vehicles != null && !vehicles.Any()))
 				{
 					vehicles = DiskCache.VehicleListCache.VehicleListCacheOneMonth.Content;
 					currentViewRange = DateRangeOptions.One_Month;
