@@ -290,7 +290,7 @@ namespace IXBENO.Mobile.Pages
 					{
 						// This stops the pull-to-refresh spinner as soon as work starts. The busy
 						// indicator from ShowLoading then stands in for it.
-						results.EndRefresh();
+						Device.BeginInvokeOnMainThread(() => results.EndRefresh());
 						Refresh(fromScratch);
 					});
 			}
