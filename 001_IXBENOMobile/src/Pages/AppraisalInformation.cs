@@ -202,9 +202,8 @@ namespace IXBENO.Mobile.Pages
                 bool hasAuctionStatus = AuctionHelpers.IsVehicleOnAuction(vehicle)
                     || AuctionHelpers.HasAuctionedStatuses(vehicle)
                     || AuctionHelpers.IsVehicleInHoldingPatternOrBooked(vehicle);
-                // This uses vehicle.Customer with no null check, so a null vehicle throws here and
-                // the exception is only logged.
-                bool isCustomerForSaleLane = vehicle.Customer == null;
+                // A null vehicle is a new appraisal, so it keeps the customer step.
+                bool isCustomerForSaleLane = vehicle != null && vehicle.Customer == null;
 
                 // Only the customer page is ever removed. Other pages, once added, stay even if
                 // the VIN or auction status later goes away.
