@@ -261,9 +261,9 @@ namespace IXBENO.Mobile.Pages
 
             foreach (var element in this.Children)
             {
-                // When the current page is the first child, prev is still null, so CurrentPage is
-                // assigned null.
-                if (element.StyleId == currentPage.StyleId) { found = true; CurrentPage = prev; break; }
+                // When the current page is the first child, prev is still null, so the current page
+                // stays.
+                if (element.StyleId == currentPage.StyleId) { found = true; if (prev != null) { CurrentPage = prev; } break; }
                 prev = element;
             }
             if (!found)
