@@ -63,15 +63,14 @@ namespace IXBENO.Mobile.Pages
 			{
 				var type = item.TargetType;
 
-				// Unknown target types keep the previous title, which may already carry the
-				// environment suffix and would get it appended again.
+				// Unknown target types keep the previous title, which already carries the
+				// environment suffix.
 				if (type == typeof(AppraisalList))
-				    title = "View Appraisals";
+				    title = CheckEnvironment("View Appraisals");
 				else if (type == typeof(InventoryList))
-				    title = "View Inventory";
+				    title = CheckEnvironment("View Inventory");
 
-			    Detail.Title = CheckEnvironment(title);
-			    title = Detail.Title;
+			    Detail.Title = title;
 
 				// A new page instance is created on every tap, so the previous detail page and its
 				// navigation stack are dropped.
