@@ -175,7 +175,7 @@ namespace IXBENO.Mobile.Pages
 
 			mainLayout.Children.Add(nameEntry, null, Constraint.RelativeToParent((parent) =>
 			{
-				return parent.Y;
+				return 0;
 			}));
 
 			mainLayout.Children.Add(lastNameEntry, null, Constraint.RelativeToView(nameEntry, (parent, view) =>
