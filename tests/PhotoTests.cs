@@ -61,6 +61,9 @@ namespace IXBENO.Tests
 				Assert.NotEqual(file, shrunk);
 				Picture.AssertUprightWithin(File.ReadAllBytes(shrunk), 1024);
 				Picture.AssertUprightWithin(File.ReadAllBytes(new ImageProvider().ResizeAndRotateJpeg(file, 500, 500)), 500);
+				// the limits hold for the upright picture (the list's are wide and low), and a picture within them keeps its size
+				Picture.AssertUprightWithin(File.ReadAllBytes(new ImageProvider().ResizeAndRotateJpeg(file, 2048, 1024)), 1024);
+				Picture.AssertUprightWithin(File.ReadAllBytes(new ImageProvider().ResizeAndRotateJpeg(file, 2048, 2048)), 1600);
 			}
 		}
 

@@ -182,15 +182,16 @@ namespace IXBENO.Mobile.Droid.Helpers
                 }
             }
 
-            // figure out how to resize
-            var resizeWidth = (float)maxImageWidth / info.ImageWidth;
-            var resizeHeight = (float)maxImageHeight / info.ImageHeight;
-            var resize = Math.Min(resizeWidth, resizeHeight);
+            // figure out how to resize: a quarter turn swaps width and height, and a picture
+            // within the limits keeps its size
+            var turned = info.ImageOrientation == 90 || info.ImageOrientation == 270;
+            var resizeWidth = (float)maxImageWidth / (turned ? info.ImageHeight : info.ImageWidth);
+            var resizeHeight = (float)maxImageHeight / (turned ? info.ImageWidth : info.ImageHeight);
+            var resize = Math.Min(1, Math.Min(resizeWidth, resizeHeight));
 
             var matrix = new Matrix();
             // Rotating before scaling matters only for the order of operations; the scale is
-            // uniform, but the ratios were taken from the unrotated width and height, so a 90
-            // degree turn swaps which limit actually binds.
+            // uniform.
             matrix.PostRotate(info.ImageOrientation);
             matrix.PostScale(resize, resize);
 
