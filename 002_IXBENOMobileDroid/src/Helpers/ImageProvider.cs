@@ -118,9 +118,15 @@ namespace IXBENO.Mobile.Droid.Helpers
 
         private static Bitmap CreateBitmap(ImageInfo info, Matrix matrix, string source)
         {
-            // The crop rectangle uses the tag's width and height, so they must match the decoded
-            // image, and neither may be zero.
-            return Bitmap.CreateBitmap(BitmapFactory.DecodeFile(source), 0, 0, info.ImageWidth, info.ImageHeight, matrix, true);
+            // The crop rectangle is the whole decoded image, whatever the tags say. The decoded
+            // source is recycled unless Android handed it back as the result.
+            var bitmap = BitmapFactory.DecodeFile(source);
+            var newBitmap = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, true);
+            if (newBitmap != bitmap)
+            {
+                bitmap.Recycle();
+            }
+            return newBitmap;
         }
 
         private static Bitmap ResizeRotateIntoBitmap(string source, int maxImageWidth, int maxImageHeight)
