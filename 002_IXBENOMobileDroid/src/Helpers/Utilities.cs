@@ -68,8 +68,8 @@ namespace IXBENO.Mobile.Droid.Helpers
             // memory.
             var buffer = new byte[16 * 1024];
 
-            // OpenOrCreate does not truncate, so an older, longer file keeps its trailing bytes.
-            using (var fs = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write))
+            // Create truncates an existing file, so nothing of an older, longer file remains.
+            using (var fs = new FileStream(fileOut, FileMode.Create, FileAccess.Write))
             {
                 int nread;
                 while ((nread = input.Read(buffer, 0, buffer.Length)) > 0)
