@@ -79,8 +79,9 @@ namespace IXBENO.Mobile.Droid
 				if(resultCode == Result.Ok && data != null)
 				{
 					// The scan outcome goes to the view passed to the most recent ScanBarcode
-					// call, so a second scan before the first returns redirects the result.
-					_view.RaiseScanResult (new ScanResult (data.Extras.GetString ("barcode")));
+					// call, so a second scan before the first returns redirects the result. An
+					// activity recreated meanwhile has no view to take it.
+					_view?.RaiseScanResult (new ScanResult (data.Extras.GetString ("barcode")));
 				}
 			}
 			else
