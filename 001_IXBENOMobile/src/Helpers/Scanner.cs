@@ -52,8 +52,16 @@ namespace IXBENO.Mobile.Helpers
                   while (!IsCancellationRequested)
                   {
                       // Each run is awaited before the next delay, so runs never overlap and the
-                      // real interval is the run time plus the period.
-                      await Task.Run(() => tuple.Item1(tuple.Item2));
+                      // real interval is the run time plus the period. A run that throws is logged
+                      // and the timer fires again.
+                      try
+                      {
+                          await Task.Run(() => tuple.Item1(tuple.Item2));
+                      }
+                      catch (Exception ex)
+                      {
+                          DiskCache.LogError(ex, "Timer callback");
+                      }
 
                       // Cancellation is checked only between runs, so one more callback may start
                       // after a cancel that lands during this delay.
