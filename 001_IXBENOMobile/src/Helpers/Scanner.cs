@@ -83,6 +83,12 @@ namespace IXBENO.Mobile.Helpers
         /// the garbage collector can reclaim the memory that the <see cref="Timer"/> was occupying.</remarks>
         protected override void Dispose(bool disposing)
         {
+            // A second dispose does nothing.
+            if (this.IsDisposed)
+            {
+                return;
+            }
+
             // Set before cancelling, so IsDisposed already reads true while the cancellation runs.
             this.IsDisposed = true;
 
