@@ -445,9 +445,10 @@ namespace IXBENO.Mobile.Pages
                 vehicle.MobileGuid = Guid.NewGuid().ToString();
             }
 
-            // Details are replaced by a fresh object holding only the VIN. Earlier colours,
-            // mileage, equipment and answers are discarded.
-            vehicle.Details = new VehicleDetails {Vin = validVin};
+            // Details are replaced by a fresh object holding only the VIN, and for AUS the year
+            // chosen, which the AUS decode needs. Earlier colours, mileage, equipment and answers
+            // are discarded.
+            vehicle.Details = new VehicleDetails {Vin = validVin, Year = DiskCache.AppraisalLookups.Content.CountryCode == "AUS" ? vehicle.Details.Year : 0};
 
             if (DiskCache.AppraisalLookups.Content.CountryCode == "AUS" && vehicle.Details.Year > 0)
             {
