@@ -595,14 +595,14 @@ namespace IXBENO.Mobile.Pages
                             ? string.Empty
                             : vehicle.Details.Vin.ToUpper().Trim();
                         // Only a valid VIN loads the decode cache and the year list. A missing
-                        // year is then guessed from the VIN.
+                        // year is first guessed from the VIN, so the cache is that year's.
                         if (VinHelper.VinIsValid(vehicle.Details.Vin))
                         {
-                            GetDecodeCache().ContinueWith(task => { BindYears(); });
                             if (vehicle.Details.Year <= 0)
                             {
                                 vehicle.Details.Year = GetBestGuessYearFromVin();
                             }
+                            GetDecodeCache().ContinueWith(task => { BindYears(); });
                         }
                         else
                         {
