@@ -1236,9 +1236,9 @@ namespace IXBENO.Mobile.Pages
                 };
 
                 var expireDateHeader = UIHelpers.TitleHeader("Expiry Date");
-                txtHeader.HorizontalOptions = LayoutOptions.FillAndExpand;
-                txtHeader.HorizontalTextAlignment = TextAlignment.Center;
-                txtHeader.SizeChanged += (a, b) => { itemsLayout.ForceLayout(); };
+                expireDateHeader.HorizontalOptions = LayoutOptions.FillAndExpand;
+                expireDateHeader.HorizontalTextAlignment = TextAlignment.Center;
+                expireDateHeader.SizeChanged += (a, b) => { itemsLayout.ForceLayout(); };
 
                 var expireDateLayout = new RelativeLayout {HorizontalOptions = LayoutOptions.FillAndExpand};
                 // The month picker takes half the width plus one frame thickness. The year picker
