@@ -2250,7 +2250,7 @@ namespace IXBENO.Mobile.Pages
                 {
                     equipmentList = equipmentList != null
                         ? equipmentList.Intersect(t).ToList()
-                        : t;
+                        : t.ToList();
                 }
                 vehicle.Details.Equipment = equipmentList;
 
