@@ -149,6 +149,8 @@ namespace IXBENO.Mobile.Helpers
                                 return;
 
                             var extraTagName = "_additional";
+                            // Set once the resize and save are over, whether they worked or not.
+                            var resizeAndSyncIsOver = false;
 
                             // The full-size resize and save run later, after the thumbnail is on
                             // screen, so the user sees feedback first.
@@ -204,6 +206,7 @@ namespace IXBENO.Mobile.Helpers
                                 {
                                     DiskCache.LogError(ex, string.Format("error while Resizing, scheduleing photo for upload: {0} {1} {2} ", tagName, photoType, v));
                                 }
+                                resizeAndSyncIsOver = true;
                             };
 
                             Task.Run(() =>
@@ -227,18 +230,22 @@ namespace IXBENO.Mobile.Helpers
                                     // schedule image for uploading while the UI shows the thumbnail
                                     Task.Run(resizeAndSync);
                                 });
-                            });
+                            }).ContinueWith(t => resizeAndSyncIsOver = true, TaskContinuationOptions.OnlyOnFaulted);
                             // Let the uploader be biased and wait for uploading to finish before we remove the ActiveIndicator
                             Task.Run(() =>
                             {
                                 // Polls the pending push list until this photo's entry has
-                                // appeared and then left, before clearing the busy state.
+                                // appeared and then left, or is not there once the save is over,
+                                // before clearing the busy state.
                                 var actionIsCompleted = false;
                                 while (!actionIsCompleted)
                                 {
                                     //NOTE: in mobile, unlike server, we don't account for case "photoname$Extra*n" can existing together
                                     //however in the server"photoname$Extra*n" can exist together 
 
+                                    // Read before the queue: a photo saved by then is in the queue
+                                    // or already sent.
+                                    var saveIsOver = resizeAndSyncIsOver;
                                     var itemInQueue = DiskCache.VehiclePushQueue.GetPendingList(v.MobileGuid);
                                     // Queue entries are matched by the text "Photo: " followed by
                                     // the photo name.
@@ -251,6 +258,12 @@ namespace IXBENO.Mobile.Helpers
                                             actionIsCompleted = false;
                                         }
                                         actionIsCompleted = true;
+                                    }
+                                    else
+                                    {
+                                        // Not in the queue once the save is over: sent, or never
+                                        // queued because the resize or save failed.
+                                        actionIsCompleted = saveIsOver;
                                     }
                                 }
 
