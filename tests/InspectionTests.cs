@@ -14,7 +14,7 @@ namespace IXBENO.Tests
 	{
 		/// <summary>A vehicle appraised earlier: on the service before the user logs in, its details complete and its
 		/// customer named, with no disclosures, inspection or photos yet.</summary>
-		internal static Vehicle OnTheService(Harness h, long liveInventoryId, string firstName, string lastName)
+		internal static Vehicle OnTheService(Harness h, long liveInventoryId, string firstName, string lastName, Action<Vehicle> with = null)
 		{
 			var vehicle = new Vehicle
 			{
@@ -36,6 +36,7 @@ namespace IXBENO.Tests
 					}
 				}
 			};
+			with?.Invoke(vehicle);
 			var folder = Path.Combine(h.Store, "vehicles", Harness.StoreId.ToString());
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, liveInventoryId + ".json"), vehicle.ToJson());
@@ -76,6 +77,7 @@ namespace IXBENO.Tests
 			using (var h = new Harness())
 			{
 				var vehicle = OnTheService(h, 600101, "Ada", "Brook");
+				var older = OnTheService(h, 600105, "Kit", "Lowe", v => v.Disclosures = new List<DisclosureQuestion> { Question(6, "Text"), Question(99, "YesNo") });
 				Open(h, vehicle);
 				h.Do("swipe Disclosures", "wait 1_YesNo",
 					"tap \"1_YesNo>yes_disabled.png\"", "type \"1_Explain>1\" Rear bumper repainted",
@@ -96,6 +98,11 @@ namespace IXBENO.Tests
 				Assert.Equal(1, answers[4].Value);
 				Assert.Equal(2, answers[5].Value);
 				Assert.Empty(Phone.RunOnUiThread(() => IXBENOApp.PAGE_DISCLOSURES.GetInvalidData()));
+
+				// a vehicle answered against a question that the store has since dropped: the others are still saved
+				h.Do("back", "wait \"Kit Lowe\"", "tap \"Kit Lowe\"", "wait Photos", "swipe Disclosures", "wait 1_YesNo", "type 6 Manual missing");
+				Harness.Eventually(() => Stored(h, older)?.Disclosures?.Single(d => d.QuestionId == 6).Details == "Manual missing");
+				AllSent();
 			}
 		}
 

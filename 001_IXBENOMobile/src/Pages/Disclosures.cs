@@ -256,8 +256,8 @@ namespace IXBENO.Mobile.Pages {
             try {
                 // While this flag is set, Save() writes nothing to the edit cache. Filling pickers
                 // and entries below can raise their change events, which route to Save. The flag
-                // is only cleared on the main thread, after the queued actions and
-                // InitializeChildren have run.
+                // is cleared on the main thread, after the queued actions and
+                // InitializeChildren have run, or at once when binding fails.
                 this.IsBinding = true;
                 // A vehicle with no disclosures gets the store's question list, which is persisted
                 // in the background.
@@ -391,6 +391,7 @@ namespace IXBENO.Mobile.Pages {
                 this.EvaluateVehicleEditability(this.mainLayout, this.vehicle?.Details?.StatusInfo);
             } catch (Exception ex) {
                 DiskCache.LogError("Disclosures.BindData()", ex);
+                this.IsBinding = false;
             }
         }
 
