@@ -111,10 +111,19 @@ namespace IXBENO.Tests
 		{
 			using (var h = new Harness())
 			{
-				var vehicle = OnTheService(h, 600102, "Cy", "Dale");
+				// its tires were inspected before, with no conditions stored
+				var vehicle = OnTheService(h, 600102, "Cy", "Dale", v => v.MechanicalInspection = new List<MechanicalInspectionDetail> { new MechanicalInspectionDetail
+					{ Type = "Tires", OptionalExtraChoices = new[] { "Overall Condition", "Type" }.Select(g => new MechanicalInspectionOptionalExtraChoice { ControlGroup = g }).ToList() } });
 				Open(h, vehicle);
-				h.Do("swipe InspectionXaml", "tap Upholstery_Front", "pick Clean Major repair", "tap \"SAVE & CLOSE\"",
-					"tap btnMechanical", "tap Tires", "tap Tires_Worn", "tap Tires_Pass_safety", "tap Tires_Snow", "tap \"SAVE & CLOSE\"");
+				h.Do("swipe InspectionXaml", "tap Upholstery_Front", "pick Clean Major repair", "tap \"SAVE & CLOSE\"", "tap btnExterior", "tap Drivers_Side_Front_Door");
+				// the user goes into the comments of a panel that has none and leaves without typing
+				Phone.RunOnUiThread(() =>
+				{
+					var comments = VehicleListTests.All(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<Entry>().Single();
+					comments.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+					comments.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+				});
+				h.Do("tap \"SAVE & CLOSE\"", "tap btnMechanical", "tap Tires", "tap Tires_Worn", "tap Tires_Pass_safety", "tap Tires_Snow", "tap \"SAVE & CLOSE\"");
 
 				Harness.Eventually(() => Stored(h, vehicle)?.MechanicalInspection?.Single(m => m.Type == "Tires").OptionalExtraChoices.Any(c => c.Selected == "Tires_Snow") == true);
 				AllSent();

@@ -56,7 +56,7 @@ namespace IXBENO.Tests
 			return Rows(h.Screen);
 		}
 
-		static IEnumerable<Element> All(Element e) =>
+		internal static IEnumerable<Element> All(Element e) =>
 			new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
 		/// <summary>The list page that the menu (a modal page over the login) shows.</summary>

@@ -351,7 +351,7 @@ namespace IXBENO.Mobile.Pages
                 // nothing.
                 commentEntry.EditTextUnfocused += (sender, args) =>
                 {
-                    subType.Comments = commentEntry.ViewEntry.Text.Trim();
+                    subType.Comments = (commentEntry.ViewEntry.Text ?? string.Empty).Trim();
                     Device.BeginInvokeOnMainThread(UpdateState(btnSender as PickerControlInspection, subType));
                 };
 
@@ -593,7 +593,7 @@ namespace IXBENO.Mobile.Pages
                     {
                         Text = DiskCache.AppraisalLookups.Content.MechanicalConditionTypeNames.Single(mc => mc.Key == condition).Value,
                         StyleId = condition,
-                        BackgroundColor = Colours.HighlightedBackgroundColour(typeof(Button), md.Conditions == null || md.Conditions.Contains(condition), false),
+                        BackgroundColor = Colours.HighlightedBackgroundColour(typeof(Button), md.Conditions != null && md.Conditions.Contains(condition), false),
                         FontSize = Dimensions.LabelSize80Percent,
                         TextColor = Colours.Colour(typeof(Button)),
                         BorderRadius = 2
