@@ -111,9 +111,10 @@ namespace IXBENO.Tests
 		{
 			using (var h = new Harness())
 			{
-				// its tires were inspected before, with no conditions stored
+				// its tires were inspected before, with no conditions stored, beside an item that this app has no button for
 				var vehicle = OnTheService(h, 600102, "Cy", "Dale", v => v.MechanicalInspection = new List<MechanicalInspectionDetail> { new MechanicalInspectionDetail
-					{ Type = "Tires", OptionalExtraChoices = new[] { "Overall Condition", "Type" }.Select(g => new MechanicalInspectionOptionalExtraChoice { ControlGroup = g }).ToList() } });
+					{ Type = "Tires", OptionalExtraChoices = new[] { "Overall Condition", "Type" }.Select(g => new MechanicalInspectionOptionalExtraChoice { ControlGroup = g }).ToList() },
+					new MechanicalInspectionDetail { Type = "Wipers" } });
 				Open(h, vehicle);
 				h.Do("swipe InspectionXaml", "tap Upholstery_Front", "pick Clean Major repair", "tap \"SAVE & CLOSE\"", "tap btnExterior", "tap Drivers_Side_Front_Door");
 				// the user goes into the comments of a panel that has none and leaves without typing

@@ -18,7 +18,7 @@ namespace IXBENO.Mobile.Pages
         private ContentPage interiorDetailsPage;
         /// <summary>
         /// While true, Save() writes nothing. BindData sets it before collecting state updates and
-        /// clears it only after they have run on the main thread.
+        /// clears it after they have run on the main thread, or at once when binding fails.
         /// </summary>
         private bool IsBinding;
         private StackLayout layoutExteriorSections;
@@ -240,6 +240,7 @@ namespace IXBENO.Mobile.Pages
             catch (Exception e)
             {
                 DiskCache.LogError($"{nameof(InspectionXaml)}.BindData()", e);
+                IsBinding = false;
             }
         }
 
