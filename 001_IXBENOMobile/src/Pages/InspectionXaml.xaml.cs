@@ -680,7 +680,13 @@ namespace IXBENO.Mobile.Pages
                                 try
                                 {
                                     // Each group keeps exactly one selection: a click replaces
-                                    // Selected, and the list is re-highlighted to match.
+                                    // Selected, and the list is re-highlighted to match. A group
+                                    // that the item lacks is added with its first choice.
+                                    if (controlGroup == null)
+                                    {
+                                        controlGroup = new MechanicalInspectionOptionalExtraChoice { ControlGroup = oec.Key, Options = oec.Value };
+                                        md.OptionalExtraChoices.Add(controlGroup);
+                                    }
                                     controlGroup.Selected = (sender as Button).StyleId;
 
                                     UIHelpers.SelectButtonList(layoutChoices.Children, c => c.StyleId, controlGroup.Selected);
