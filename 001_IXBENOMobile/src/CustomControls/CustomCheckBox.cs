@@ -22,24 +22,23 @@ namespace IXBENO.Mobile.CustomControls
             get { return (bool)GetValue(CheckedProperty); }
             set
             {
-                // The early return for an unchanged value matters. Without it, the
-                // property-changed callback setting Checked again would recurse.
+                // An unchanged value changes nothing. A changed one raises CheckedChanged through
+                // the property-changed callback.
                 if (Checked == value) return;
 
                 SetValue(CheckedProperty, value);
-                this.CheckedChanged?.Invoke(this, new XLabs.EventArgs<bool>(value));
             }
         }
 
         public event System.EventHandler<XLabs.EventArgs<bool>> CheckedChanged;
 
         /// <summary>
-        /// Routes binding-driven changes through the Checked setter so CheckedChanged also fires
-        /// for them.
+        /// Raises CheckedChanged for every change of the value, from the Checked setter or from a
+        /// binding.
         /// </summary>
         private static void OnCheckedPropertyChanged(BindableObject bindable, bool oldvalue, bool newvalue)
         {
-            ((CustomCheckBox)bindable).Checked = newvalue;
+            ((CustomCheckBox)bindable).CheckedChanged?.Invoke(bindable, new XLabs.EventArgs<bool>(newvalue));
         }
     }
 }
