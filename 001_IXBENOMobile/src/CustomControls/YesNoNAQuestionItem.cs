@@ -35,7 +35,7 @@ namespace IXBENO.Mobile.CustomControls
         {
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
             this.VerticalOptions = LayoutOptions.FillAndExpand;
-            this.Orientation = StackOrientation.Horizontal;
+            this.Orientation = StackOrientation.Vertical;
             this.Padding = UIHelpers.GetCustomPadding(left: 0, top: 3, right: 0, bottom: 3);
 
             this.AnswerButton = new YesNoNAChoiceButton()
@@ -64,14 +64,15 @@ namespace IXBENO.Mobile.CustomControls
             var s1 = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
             s1.Children.Add(this._question);
 
-            // s2 is the same instance as s1; no second layout is created.
-            var s2 = s1;
+            // s2 is the row: the label and the buttons side by side.
+            var s2 = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+            s2.Children.Add(s1);
+            s2.Children.Add(this.AnswerButton);
 
             this.Children.Add(s2);
-            this.Children.Add(this.AnswerButton);
 
-            // The separator is added when notLast is false. Because Orientation is horizontal, it
-            // is laid out beside the label and buttons, not under them.
+            // The separator is added when notLast is false. The item itself stacks vertically, so
+            // it is laid out under the row.
             if (!notLast)
             {
                 this.Children.Add(new StackLayout
