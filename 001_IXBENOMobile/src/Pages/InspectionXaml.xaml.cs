@@ -681,7 +681,7 @@ namespace IXBENO.Mobile.Pages
                                 {
                                     // Each group keeps exactly one selection: a click replaces
                                     // Selected, and the list is re-highlighted to match. A group
-                                    // that the item lacks is added with its first choice.
+                                    // that the item lacks is added, holding the choice.
                                     if (controlGroup == null)
                                     {
                                         controlGroup = new MechanicalInspectionOptionalExtraChoice { ControlGroup = oec.Key, Options = oec.Value };
