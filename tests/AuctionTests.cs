@@ -1,7 +1,11 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using AndroidStandIn;
 using IXBENO.Mobile.Helpers;
 using IXBENO.Mobile.Service.Models.AuctionBidInfo;
 using IXBENO.Mobile.Service.Models.Vehicle;
@@ -57,6 +61,16 @@ namespace IXBENO.Tests
 				Assert.Equal(20, details.AuctionLengthInMinutes);
 				Assert.Equal("Need replacing", details.TireConditionText);
 				h.Do("wait \"Appraisal Auction\"");
+
+				// flicking through the Disposition tab while its first refresh is queued does not hold the screen
+				var flick = Stopwatch.StartNew();
+				Phone.RunOnUiThread(() =>
+				{
+					DeviceStandIn.Program.Run("swipe Disposition");
+					Thread.Sleep(1000);
+					DeviceStandIn.Program.Run("swipe Photos");
+				});
+				Assert.True(flick.Elapsed < TimeSpan.FromSeconds(5), "the swipe took " + flick.Elapsed);
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace IXBENO.Mobile.Pages
 					EvaluateLaunchControls ();
 
 					// Refreshes the pending/missing list every 5 seconds while the tab is shown.
-					// The flag lets Disappearing wait for a tick that is still running.
+					// The flag lets Disappearing wait for a tick that is still queuing its refresh.
 					refreshPendingItems = new Helpers.Timer (o =>
 					{
 						isBackgroundTicking = true;
@@ -66,8 +66,8 @@ namespace IXBENO.Mobile.Pages
 						Device.BeginInvokeOnMainThread (() => 
 						{
 							EvaluateAppraisalCompleteness (true);
-							isBackgroundTicking = false;
 						});
+						isBackgroundTicking = false;
 					
 					}, null, 0, 5000); // every 5 seconds
 				}
@@ -84,8 +84,8 @@ namespace IXBENO.Mobile.Pages
 					refreshPendingItems = null;
 
 					var waitTime = DateTime.Now;
-					// Waits up to 10 seconds for an in-flight tick to clear its flag, so the timer
-					// callback is not left touching the page after it has gone.
+					// Waits up to 10 seconds for an in-flight tick to clear its flag. The tick clears
+					// it off the main thread, because this wait holds the main thread.
 					while (isBackgroundTicking && DateTime.Now.Subtract(waitTime).TotalSeconds < 10)
 						Task.Delay (1000).Wait ();
 				}
