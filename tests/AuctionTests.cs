@@ -16,9 +16,9 @@ namespace IXBENO.Tests
 {
 	public class AuctionTests
 	{
-		/// <summary>The user opens the vehicle, takes its required photos, answers the disclosures with their defaults, picks
-		/// the tires' condition (on the tab the commands go to), picks the auction length on the Disposition tab and launches.</summary>
-		static void Launch(Harness h, Vehicle vehicle, string length, params string[] tires)
+		/// <summary>The user opens the vehicle, takes its required photos, answers the disclosures with their defaults and picks
+		/// the tires' condition (on the tab the commands go to).</summary>
+		static void Ready(Harness h, Vehicle vehicle, params string[] tires)
 		{
 			InspectionTests.Open(h, vehicle);
 			h.Do("camera " + PhotoTests.Picture.Make(Path.Combine(h.Folder, "rear.jpg"), 6), "tap \"Drivers Side to rear\"",
@@ -31,6 +31,12 @@ namespace IXBENO.Tests
 				&& new[] { "Drivers Side to rear", "Odometer" }.All(name => stored.VehiclePhotos?.Any(p => p.Name == name) == true)
 				&& stored.Disclosures?.Any() == true);
 			InspectionTests.AllSent();
+		}
+
+		/// <summary>The vehicle made ready, the user picks the auction length on the Disposition tab and launches.</summary>
+		static void Launch(Harness h, Vehicle vehicle, string length, params string[] tires)
+		{
+			Ready(h, vehicle, tires);
 			h.Do("swipe Disposition", "pick \"1 Hour\" " + length, "tap Launch", "wait AuctionViewXaml");
 		}
 
@@ -53,7 +59,16 @@ namespace IXBENO.Tests
 			using (var h = new Harness())
 			{
 				var vehicle = InspectionTests.OnTheService(h, 600301, "Gus", "Hale");
-				Launch(h, vehicle, "\"20 Minutes\"", "swipe InspectionXaml", "tap btnMechanical", "tap Tires", "tap Tires_Need_replacing", "tap \"SAVE & CLOSE\"");
+				Ready(h, vehicle, "swipe InspectionXaml", "tap btnMechanical", "tap Tires", "tap Tires_Need_replacing", "tap \"SAVE & CLOSE\"", "swipe Disposition");
+				h.Do("pick \"1 Hour\" \"20 Minutes\"");
+				// without a connection the launch fails: its loading dialog goes and Launch may be tapped again
+				h.StopService();
+				h.Do("tap Launch");
+				Harness.Eventually(() => !h.Screen.Contains("\"Launch\" (disabled)"), 30);
+				Assert.Null(Phone.LoadingText);
+				h.StartService();
+				InspectionTests.AllSent();
+				h.Do("tap Launch", "wait AuctionViewXaml");
 
 				Harness.Eventually(() => InspectionTests.Stored(h, vehicle)?.AuctionDetails != null);
 				InspectionTests.AllSent();

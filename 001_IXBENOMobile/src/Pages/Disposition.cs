@@ -492,6 +492,7 @@ namespace IXBENO.Mobile.Pages
 						}
 						catch (Exception err)
 						{
+							IXBENOApp.ShowLoading (false);
 							DiskCache.LogError (err, "Disposition.btnLaunchAuction_Clicked: TaskRun ({0})", vehicle.ToString());
 						}
 						// Runs after both success and failure so the launch button always reflects
