@@ -95,6 +95,7 @@ namespace IXBENO.Tests
 			using (var h = new Harness())
 			{
 				var vehicle = InspectionTests.OnTheService(h, 600302, "Ida", "Jones");
+				InspectionTests.OnTheService(h, 600303, "Kai", "Lund");
 				Launch(h, vehicle, "\"20 Minutes\"", "swipe Disposition", "tap Tires_New");
 				Bid(h, vehicle, "Maple Auto", 5000);
 				Bid(h, vehicle, "Lakeside Cars", 5500);
@@ -108,6 +109,9 @@ namespace IXBENO.Tests
 				Assert.Equal("New", (string)AuctionOnTheService(h, vehicle)["Launch"]["TiresOverallCondition"]);
 				Assert.Equal("Lakeside Cars", (string)AuctionOnTheService(h, vehicle)["BookedTo"]);
 				Assert.Equal(5500, (int)AuctionOnTheService(h, vehicle)["BookedAmount"]);
+
+				// Launch on a vehicle with its photos missing waits for them and can't be tapped twice
+				Assert.Contains("\"Launch\" (disabled)", h.Do("back", "tap \"Kai Lund\"", "wait Photos", "swipe Disposition", "tap Tires_New", "tap Launch"));
 			}
 		}
 

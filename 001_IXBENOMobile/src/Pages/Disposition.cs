@@ -41,6 +41,7 @@ namespace IXBENO.Mobile.Pages
 
 		private Helpers.Timer refreshPendingItems;
 		private bool isBackgroundTicking = false;
+		private bool isLaunching = false;
 
 		public Disposition ()
 		{
@@ -311,7 +312,7 @@ namespace IXBENO.Mobile.Pages
 			{
 				// The button is disabled right away so a second tap cannot start another launch
 				// while the summary is fetched. EvaluateLaunchControls below sets it again from
-				// the auction state.
+				// the auction state, and keeps it disabled while a launch is running.
 				Device.BeginInvokeOnMainThread (() => { btnLaunch.IsEnabled = false; });
 
 				var summaryInfo = MobileService.GetAuctionBidSummary(vehicle);
@@ -351,6 +352,7 @@ namespace IXBENO.Mobile.Pages
 						return;
 					}
 
+					isLaunching = true;
 					Task.Run (() =>
 					{
 						try
@@ -497,6 +499,7 @@ namespace IXBENO.Mobile.Pages
 						}
 						// Runs after both success and failure so the launch button always reflects
 						// the vehicle's final auction state.
+						isLaunching = false;
 						EvaluateLaunchControls ();
 					});
 				}
@@ -585,9 +588,9 @@ namespace IXBENO.Mobile.Pages
 				{
 					// mainlayout is assigned only after SetupControls, so calls made during setup
 					// leave the button as it is. The button is hidden and disabled whenever the
-					// vehicle is on auction.
+					// vehicle is on auction, and disabled while a launch is running.
 					if (mainlayout != null)
-						btnLaunch.IsVisible = btnLaunch.IsEnabled = !AuctionHelpers.IsVehicleOnAuction (vehicle);
+						btnLaunch.IsEnabled = (btnLaunch.IsVisible = !AuctionHelpers.IsVehicleOnAuction (vehicle)) && !isLaunching;
 				}
 				catch (Exception err)
 				{
