@@ -112,6 +112,10 @@ namespace IXBENO.Tests
 
 				// Launch on a vehicle with its photos missing waits for them and can't be tapped twice
 				Assert.Contains("\"Launch\" (disabled)", h.Do("back", "tap \"Kai Lund\"", "wait Photos", "swipe Disposition", "tap Tires_New", "tap Launch"));
+				// the user leaves it: the wait ends, and does not launch the next vehicle opened
+				h.Do("back", "tap \"Ida Jones\"", "wait Booked");
+				Thread.Sleep(5000);
+				Assert.DoesNotContain("already on auction", h.Screen);
 			}
 		}
 

@@ -353,6 +353,7 @@ namespace IXBENO.Mobile.Pages
 					}
 
 					isLaunching = true;
+					var launchVehicle = vehicle;
 					Task.Run (() =>
 					{
 						try
@@ -360,9 +361,9 @@ namespace IXBENO.Mobile.Pages
 							var hasErrors = true;
 
 							// Launch waits until nothing is pending upload and no tab reports
-							// missing data. The loop has no other exit, so it keeps polling for as
-							// long as any item is outstanding.
-							while (hasErrors)
+							// missing data. It keeps polling for as long as any item is
+							// outstanding, and gives up once the page shows another vehicle.
+							while (hasErrors && launchVehicle == vehicle)
 							{
 								var runningMainThread = true;
 								// EvaluateAppraisalCompleteness reads the pages and builds labels,
@@ -391,7 +392,7 @@ namespace IXBENO.Mobile.Pages
 									Task.Delay (2000).Wait ();
 							}
 
-							if (!hasErrors)
+							if (!hasErrors && launchVehicle == vehicle)
 							{
 								var overallCondition =
 									DiskCache.AppraisalLookups.Content.MechanicalConditionTypeNames.SingleOrDefault (ct => ct.Key == vehicle.MechanicalInspection.Single (mt => mt.Type == "Tires").OptionalExtraChoices.Single (oec => oec.ControlGroup == "Overall Condition").Selected).Value;
