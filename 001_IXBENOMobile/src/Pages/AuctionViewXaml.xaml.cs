@@ -91,7 +91,7 @@ namespace IXBENO.Mobile.Pages
 						IXBENOApp.ShowLoading(true, "Loading auction data...");
 						Device.BeginInvokeOnMainThread(() =>
 						{
-							var image = vehicle.VehiclePhotos.FirstOrDefault(x => x.Name == "Drivers Side to rear");
+							var image = vehicle.VehiclePhotos?.FirstOrDefault(x => x.Name == "Drivers Side to rear");
 							if (image != null)
 							{
 								// A photo already cached on disk is used first; otherwise an
