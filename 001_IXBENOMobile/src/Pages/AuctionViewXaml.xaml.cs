@@ -30,6 +30,7 @@ namespace IXBENO.Mobile.Pages
 		protected override void OnDisappearing()
 		{
 			refreshTimer.Stop();
+			timer?.Stop();
 			base.OnDisappearing();
 		}
 
@@ -221,9 +222,10 @@ namespace IXBENO.Mobile.Pages
 										}
 										else
 										{
-											// When the countdown reaches zero, one manual poll
-											// refreshes the final status and the periodic polling
-											// is stopped.
+											// When the countdown reaches zero, the countdown stops,
+											// one manual poll refreshes the final status and the
+											// periodic polling is stopped.
+											timer.Stop();
 											AuctionPollOnce(true);
 											refreshTimer.Stop();
 										}
