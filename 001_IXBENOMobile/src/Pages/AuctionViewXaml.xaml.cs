@@ -361,13 +361,14 @@ namespace IXBENO.Mobile.Pages
 		}
 
 		/// <summary>
-		/// Runs on Appearing after OnAppearing, and creates another five-second timer that
-		/// overwrites refreshTimer without stopping the one OnAppearing started.
+		/// Runs on Appearing after OnAppearing, and replaces the five-second timer that
+		/// OnAppearing started, stopping it first so only one polling loop runs.
 		/// </summary>
 		private void BindData()
 		{
 			bidsBoundToGrid.Clear();
 			// start auction polling
+			refreshTimer?.Stop();
 			refreshTimer = new RefreshTimer(TimeSpan.FromSeconds(5), () =>
 			{
 				AuctionPollOnce();
