@@ -254,6 +254,7 @@ namespace IXBENO.Mobile.Pages
 					// Copied into locals so the main-thread delegate sees this poll's values and
 					// not later changes.
 					var bindGridNow = newBiddingBids;
+					var bidsToBind = bidsBoundToGrid.ToList();
 					Device.BeginInvokeOnMainThread(() =>
 					{
 						try
@@ -274,7 +275,7 @@ namespace IXBENO.Mobile.Pages
 							if (bindGridNow || refreshCount == 0)
 							{
 								var row = 1;
-								foreach (var bid in bidsBoundToGrid)
+								foreach (var bid in bidsToBind)
 								{
 									var date = bid.Key;
 									// The bid date is shown as a time of day when it parses;
