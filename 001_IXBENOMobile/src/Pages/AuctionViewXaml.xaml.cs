@@ -398,12 +398,14 @@ namespace IXBENO.Mobile.Pages
 						}
 						else
 						{
+							IXBENOApp.ShowLoading(false);
 							IXBENOApp.ShowError("Sorry, there was a some problem booking the auction. Please contact the dealdesk for assistance");
 							DiskCache.LogError("Error while trying to book auction with liveinventoryid " + vehicle.LiveInventoryId, null);
 						}
 					}
 					catch (Exception ex)
 					{
+						IXBENOApp.ShowLoading(false);
 						DiskCache.LogError("btnBookIt_OnClicked.AuctionPoll()", ex);
 					}
 				});
