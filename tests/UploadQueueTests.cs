@@ -54,12 +54,14 @@ namespace IXBENO.Tests
 				DiskCache.VehicleEditCache.SaveCustomer(vehicle);
 				vehicle.Details.Mileage = 12345;
 				DiskCache.VehicleEditCache.SaveVehicleDetails(vehicle);
+				DiskCache.VehicleEditCache.SavePhoto(vehicle, new VehiclePhoto { Name = "Odometer", PhotoUrl = PhotoTests.Picture.Make(Path.Combine(h.Folder, "odometer.jpg"), 1, 120, 160) });
 				Harness.Eventually(() => new[] { typeof(SaveVehicleCustomerRequest), typeof(SaveVehicleDetailsRequest) }
-					.All(t => ErrorsOnDevice().Any(e => e.Message.StartsWith("Error while flushing vehicle (" + t.FullName + ")"))));
+					.All(t => ErrorsOnDevice().Any(e => e.Message.StartsWith("Error while flushing vehicle (" + t.FullName + ")")))
+					&& !QueueOnDisk().Any(i => i.SaveType == typeof(SaveVehiclePhotoRequest).FullName && i.TimesFailed == 0));
 
 				// the same part edited twice is one item; each part is kept on the device until it is sent
-				Assert.Equal(new[] { "Customer", "Vehicle Details" }, DiskCache.VehiclePushQueue.GetPendingList(vehicle.MobileGuid).Select(p => p.Item1).OrderBy(n => n));
-				Assert.Equal(2, QueueOnDisk().Count(i => i.MobileGuid == vehicle.MobileGuid));
+				Assert.Equal(new[] { "Customer", "Photo: Odometer", "Vehicle Details" }, DiskCache.VehiclePushQueue.GetPendingList(vehicle.MobileGuid).Select(p => p.Item1).OrderBy(n => n));
+				Assert.Equal(3, QueueOnDisk().Count(i => i.MobileGuid == vehicle.MobileGuid));
 
 				h.StartService();
 				// a call that was under way when the service stopped may take its whole time-out before the retry
@@ -67,6 +69,7 @@ namespace IXBENO.Tests
 				var stored = h.StoredVehicles().Single(v => v.LiveInventoryId == vehicle.LiveInventoryId);
 				Assert.Equal("Offline again", stored.Customer.FirstName);
 				Assert.Equal(12345, stored.Details.Mileage);
+				Assert.Contains(stored.VehiclePhotos, p => p.Name == "Odometer");
 				Assert.Empty(QueueOnDisk());
 			}
 		}

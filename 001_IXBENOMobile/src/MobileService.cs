@@ -534,6 +534,7 @@ namespace IXBENO.Mobile
 							retryCount--;
 						}
 					}
+					if (!success) throw new Exception("The photo did not reach the service");
 				}
 				DiskCache.VehiclePushQueue.RemoveItem(item);
 			}
