@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using IXBENO.Mobile;
 using IXBENO.Mobile.Caching;
+using IXBENO.Mobile.Service.Models.Vehicle;
 using Xunit;
 
 namespace IXBENO.Tests
@@ -25,6 +27,22 @@ namespace IXBENO.Tests
 				var missing = new DiskCacheFile<List<string>>(ResourceLockCategory.Misc, folder, "none.pbecache");
 				Assert.Null(missing.Load());
 				Assert.Equal(System.DateTime.MinValue, missing.GetLastWriteTime());
+			}
+		}
+
+		[Fact]
+		public void AVehicleIsKeptAndReadBackByItsOwnIdNotByAnotherThatStartsWithIt()
+		{
+			using (var h = new Harness())
+			{
+				h.Launch();
+				var cache = new VehicleEditCache(Path.Combine(Injection.IO.AppDataFolder, "vehicles"));
+				var v123 = new Vehicle { MobileGuid = Guid.NewGuid().ToString(), LiveInventoryId = 123, Details = new VehicleDetails { Vin = "2HGFE2F52TH100123" } };
+				var v12 = new Vehicle { MobileGuid = Guid.NewGuid().ToString(), LiveInventoryId = 12, Details = new VehicleDetails { Vin = "2HGFE2F52TH100012" } };
+				cache.SaveLocallyOnly(v123);
+				cache.SaveLocallyOnly(v12);
+				Assert.Equal(v123.Details.Vin, cache.Get(v123.MobileGuid, 123)?.Details.Vin);
+				Assert.Equal(v12.Details.Vin, cache.Get(v12.MobileGuid, 12)?.Details.Vin);
 			}
 		}
 	}

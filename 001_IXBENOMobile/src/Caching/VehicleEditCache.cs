@@ -41,10 +41,10 @@ namespace IXBENO.Mobile.Caching
             {
                 // A file matches on the guid followed by "_", or on "_" followed by the live id
                 // when the id is positive. A guid-only file can therefore still be found after the
-                // id is assigned. Matching is a substring test, so id 12 also matches "_123".
+                // id is assigned. The id is matched up to the file's ending, so id 12 does not match "_123".
                 return AllFiles.Where(f =>
                     f.ToLower().Contains(guid.ToLower() + "_") ||
-                    (liveInventoryId > 0 && f.ToLower().Contains("_" + liveInventoryId))
+                    (liveInventoryId > 0 && f.ToLower().EndsWith("_" + liveInventoryId + ".vehicle.pbecache"))
                 ).ToList();
             }
             catch (Exception ex)
