@@ -103,8 +103,11 @@ namespace IXBENO.Mobile.Caching
 						}
 						else
 						{
-							_vehicleListCacheAll.Load();
-							RefreshSubLists();
+							// A file that fails to load leaves Content null, which RefreshSubLists would load again without end.
+							if (_vehicleListCacheAll.Load() != null)
+							{
+								RefreshSubLists();
+							}
 						}
 					}
 					else if (DateTime.Now.Subtract(_vehicleListCacheAll.GetLastWriteTime()).TotalMinutes > 5)
