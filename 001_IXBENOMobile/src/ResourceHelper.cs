@@ -106,7 +106,7 @@ namespace IXBENO.Mobile {
 			{
 				// The work runs on the calling thread. An exception from it is logged and not
 				// rethrown, so the caller cannot tell whether it succeeded.
-				new System.Threading.Tasks.Task (action).RunSynchronously();
+				action ();
 			}
 			catch(Exception ex)
 			{
