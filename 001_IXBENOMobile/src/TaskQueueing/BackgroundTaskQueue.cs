@@ -51,7 +51,7 @@ namespace IXBENO.Mobile.TaskQueueing {
             {
                 _items.Add( item );
             }
-            lock ( CurrentlyRunning )
+            lock ( _items )
             {
                 // Starts the worker loop only when none is running, so at most one loop takes
                 // items from the list.
@@ -71,7 +71,7 @@ namespace IXBENO.Mobile.TaskQueueing {
             {
                 _items.Insert( 0, item );
             }
-            lock ( CurrentlyRunning )
+            lock ( _items )
             {
                 if ( CurrentlyRunning == string.Empty ) {
                     CurrentlyRunning = item.QueueItemTypeDetails;
@@ -82,7 +82,7 @@ namespace IXBENO.Mobile.TaskQueueing {
 
         /// <summary>
         /// Takes every matching item out of the list so the worker loop will not pick it up, and
-        /// marks it Urgent. It then blocks until all of that item's tasks have finished.
+        /// marks it Urgent. It then runs that item's tasks itself, one after another.
         /// </summary>
         public static void WaitFor( Func<QueueItem, bool> func )
         {
@@ -97,6 +97,9 @@ namespace IXBENO.Mobile.TaskQueueing {
                 }
             }
             var itemsToRun = items.SelectMany( q2 => q2.Work ).ToArray( );
+            foreach ( var t in itemsToRun ) {
+                t.RunSynchronously( );
+            }
 
             // Task.WaitAll is skipped when nothing matched, so an empty match returns at once.
             if ( itemsToRun.Any( ) ) {
@@ -106,7 +109,7 @@ namespace IXBENO.Mobile.TaskQueueing {
 
         public static IEnumerable<QueueItem> Where( Func<QueueItem, bool> selectorFunc )
         {
-            lock ( _items ) { return _items.Where( selectorFunc ); }
+            lock ( _items ) { return _items.Where( selectorFunc ).ToList( ); }
         }
 
         /// <summary>
@@ -135,14 +138,14 @@ namespace IXBENO.Mobile.TaskQueueing {
                              orderby i.Priority descending, i.Queued ascending
                              select i ).FirstOrDefault( );
                     if ( item != null ) {
-                        lock ( CurrentlyRunning ) {
+                        lock ( _items ) {
                             CurrentlyRunning = item.QueueItemTypeDetails;
                         }
                         _items.Remove( item );
                     }
                     else
                     {
-                        lock ( CurrentlyRunning ) {
+                        lock ( _items ) {
                             CurrentlyRunning = string.Empty;
                         }
                     }
@@ -191,7 +194,7 @@ namespace IXBENO.Mobile.TaskQueueing {
                 }
             }
             // Cleared on exit so the next Push starts a new worker loop.
-            lock ( CurrentlyRunning )
+            lock ( _items )
             {
                 CurrentlyRunning = string.Empty;
             }
