@@ -60,8 +60,11 @@ namespace IXBENO.Mobile.Caching
 
 		public void RemoveItem(VehiclePushQueueItem item)
 		{
-			_vehiclePushQueue.Content.Remove(item);
-			_vehiclePushQueue.Save();
+			lock (VehicleUploadCheckLock)
+			{
+				_vehiclePushQueue.Content.Remove(item);
+				_vehiclePushQueue.Save();
+			}
 		}
 
 		public void EnqueueAndReplaceIfDuplicate(VehiclePushQueueItem vehiclePushQueueItem)
@@ -88,7 +91,7 @@ namespace IXBENO.Mobile.Caching
 			lock (VehicleUploadCheckLock)
 			{
 				// A completed task or a null task both allow a restart. The loop clears the field
-				// when it exits.
+				// when it finds no work left, in the same lock step, and when it exits.
 				if (_vehicleUploadCheckTask == null || _vehicleUploadCheckTask.IsCompleted)
 				{
 					_vehicleUploadCheckTask = Task.Run(() => VehiclePushQueueProcess());
@@ -130,6 +133,10 @@ namespace IXBENO.Mobile.Caching
 				// remaining item is in flight.
 				hasItems = _vehiclePushQueue.Content.Any(x => !x.IsUploading);
 				hasItemsDueNow = _vehiclePushQueue.Content.Any(c => c.DateScheduledFor <= DateTime.Now && !c.IsUploading);
+				if (!hasItems && _vehicleUploadCheckTask?.Id == Task.CurrentId)
+				{
+					_vehicleUploadCheckTask = null;
+				}
 			}
 		}
 
@@ -255,8 +262,11 @@ namespace IXBENO.Mobile.Caching
 				lock (VehicleUploadCheckLock)
 				{
 					// Clearing the task in finally lets a later enqueue start a fresh loop even if
-					// this one ended on an exception.
-					_vehicleUploadCheckTask = null;
+					// this one ended on an exception. A fresh loop that started already is kept.
+					if (_vehicleUploadCheckTask?.Id == Task.CurrentId)
+					{
+						_vehicleUploadCheckTask = null;
+					}
 				}
 			}
 		}
