@@ -555,6 +555,10 @@ namespace IXBENO.Mobile
 						TimesFailed = item.TimesFailed + 1
 					});
 				}
+				else
+				{
+					DiskCache.VehiclePushQueue.RemoveItem(item);
+				}
 			}
 		}
 
