@@ -144,11 +144,11 @@ namespace IXBENO.Mobile.Pages
                 BindData();
             };
 
-            NewVehicleStatusReady += vir => Device.BeginInvokeOnMainThread(() =>
+            NewVehicleStatusReady += statusInfo => Device.BeginInvokeOnMainThread(() =>
             {
                 try
                 {
-                    EvaluateVehicleEditability(mainlayout, vir);
+                    EvaluateVehicleEditability(mainlayout, statusInfo);
                 }
                 catch (Exception ex)
                 {
