@@ -273,7 +273,7 @@ namespace IXBENO.Mobile.Pages
 
 
                 // Mileage is saved when the field loses focus, not on each keystroke.
-                txtMileage.Unfocused += (sender, args) => { txtMileage_SelectedIndexChanged(); };
+                txtMileage.Unfocused += (sender, args) => { txtMileage_Unfocused(); };
 
                 lstMileageUnit.ViewPicker.SelectedIndexChanged += lstMileageUnit_SelectedIndexChanged;
                 upholsteryItem.ViewPicker.SelectedIndexChanged += lstUpholstery_SelectedIndexChanged;
@@ -377,7 +377,7 @@ namespace IXBENO.Mobile.Pages
         /// when it fails, and GetInvalidData reports 0 as missing. Other non-numeric text is
         /// ignored and the earlier mileage stays.
         /// </summary>
-        private void txtMileage_SelectedIndexChanged()
+        private void txtMileage_Unfocused()
         {
             int mileage;
             if (int.TryParse(txtMileage.Text.Trim(), out mileage) || string.IsNullOrEmpty(txtMileage.Text.Trim()))
