@@ -1662,7 +1662,7 @@ namespace IXBENO.Mobile.Pages
                     button.Clicked +=
                         (sender, args) =>
                         {
-                            SaveUpsellServiceRecordTpes(typeof (MobileServiceRecordsOilChanges), ((Button) sender).StyleId,
+                            SaveUpsellServiceRecordTypes(typeof (MobileServiceRecordsOilChanges), ((Button) sender).StyleId,
                                 oilChangeButtons);
                         };
                 }
@@ -1671,7 +1671,7 @@ namespace IXBENO.Mobile.Pages
                     button.Clicked +=
                         (sender, args) =>
                         {
-                            SaveUpsellServiceRecordTpes(typeof (MobileServiceRecordsMinor), ((Button) sender).StyleId,
+                            SaveUpsellServiceRecordTypes(typeof (MobileServiceRecordsMinor), ((Button) sender).StyleId,
                                 minorServiceButtons);
                         };
                 }
@@ -1680,7 +1680,7 @@ namespace IXBENO.Mobile.Pages
                     button.Clicked +=
                         (sender, args) =>
                         {
-                            SaveUpsellServiceRecordTpes(typeof (MobileServiceRecordsMajor), ((Button) sender).StyleId,
+                            SaveUpsellServiceRecordTypes(typeof (MobileServiceRecordsMajor), ((Button) sender).StyleId,
                                 majorServiceButtons);
                         };
                 }
@@ -1743,7 +1743,7 @@ namespace IXBENO.Mobile.Pages
         /// Stores the chosen StyleId in the field that belongs to the given enum type. Any other
         /// type only saves and refreshes.
         /// </summary>
-        void SaveUpsellServiceRecordTpes(Type type, string selectedStyleId, params Button[] buttons)
+        void SaveUpsellServiceRecordTypes(Type type, string selectedStyleId, params Button[] buttons)
         {
             if (type == typeof (MobileServiceRecordsOilChanges))
             {
