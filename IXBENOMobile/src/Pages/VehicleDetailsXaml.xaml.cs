@@ -1416,7 +1416,7 @@ namespace IXBENO.Mobile.Pages
                 contentLayout.Children.Add(innerContentLayout);
                 contentLayout.Children.Add(saveAndClose);
 
-                var cl = new StackLayout
+                var pageLayout = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1427,7 +1427,7 @@ namespace IXBENO.Mobile.Pages
                     }
                 };
                 txtHeader.SizeChanged += (a, b) => { contentLayout.ForceLayout(); };
-                detailsPage.Content = cl;
+                detailsPage.Content = pageLayout;
 
                 detailsPage.Disappearing += (sender, args) => { SaveAndRefreshSelectButtons(); };
 
