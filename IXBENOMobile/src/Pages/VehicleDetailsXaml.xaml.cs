@@ -2240,17 +2240,17 @@ namespace IXBENO.Mobile.Pages
                 // groups. For example, {Navigation, Sunroof} and {Navigation, Heated Seats} give
                 // {Navigation}. With no trim chosen or no matching group, the loop never runs and
                 // Equipment becomes null.
-                var orderedEquipmentData = _equipmentCache != null && !string.IsNullOrEmpty(vehicle.Details.SelectedTrimStyle) &&
+                var equipmentLists = _equipmentCache != null && !string.IsNullOrEmpty(vehicle.Details.SelectedTrimStyle) &&
                                            !(vehicle.Details.SelectedTrimStyle == "-1")
                     ? _equipmentCache.Where(t => decodes.Contains(t.Key)).Select(d => d.Value)
                         .Select(d => d.EQ).ToList()
                     : new List<List<string>>();
                 List<string> equipmentList = null;
-                foreach (var t in orderedEquipmentData)
+                foreach (var groupEquipment in equipmentLists)
                 {
                     equipmentList = equipmentList != null
-                        ? equipmentList.Intersect(t).ToList()
-                        : t.ToList();
+                        ? equipmentList.Intersect(groupEquipment).ToList()
+                        : groupEquipment.ToList();
                 }
                 vehicle.Details.Equipment = equipmentList;
 
