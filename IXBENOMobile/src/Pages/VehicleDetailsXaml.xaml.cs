@@ -1657,7 +1657,7 @@ namespace IXBENO.Mobile.Pages
                 var minorServiceButtons = new[] {btnMinorServiceAll, btnMinorServiceNone, btnMinorServiceSome};
                 var majorServiceButtons = new[] {btnMajorServiceAll, btnMajorServiceSome, btnMajorServiceNone};
                 // Each group saves into its own field and highlights only within its own buttons.
-                foreach (var button in oilChangeButtons.ToList())
+                foreach (var button in oilChangeButtons)
                 {
                     button.Clicked +=
                         (sender, args) =>
