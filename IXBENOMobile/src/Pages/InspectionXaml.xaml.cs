@@ -94,8 +94,7 @@ namespace IXBENO.Mobile.Pages
         /// </summary>
         public override Dictionary<string, string> GetInvalidData()
         {
-            var invalidFields = new Dictionary<string, string>();
-            return invalidFields;
+            return new Dictionary<string, string>();
         }
 
         /// <summary>
