@@ -474,7 +474,7 @@ namespace IXBENO.Mobile.Pages
 											"The auction is still waiting to launch. You can cancel to go on to other appraisals if you wish.",
 											true, () =>
 											{
-												((Page)(Parent as AppraisalInformation)).SendBackButtonPressed ();
+												(Parent as AppraisalInformation).SendBackButtonPressed ();
 											});
 										}
 										else
