@@ -101,7 +101,6 @@ namespace IXBENO.Mobile.Pages
 				{
 					try
 					{
-						var start = DateTime.Now;
 						EvaluateVehicleEditability (mainlayout, statusInfo);
 					}
 					catch (Exception err)
@@ -114,7 +113,6 @@ namespace IXBENO.Mobile.Pages
 
 		public void Init ()
 		{
-			var start = DateTime.Now;
 			this.BackgroundColor = UIHelpers.BackgroundColour(typeof(Xamarin.Forms.ContentPage));
 
 			entryLayout = new StackLayout { 
@@ -688,7 +686,6 @@ namespace IXBENO.Mobile.Pages
 				{
 					try
 					{
-						var start = DateTime.Now;
 						EvaluateVehicleEditability (mainlayout, vehicle?.Details?.StatusInfo);
 					}
 					catch (Exception err)

@@ -53,7 +53,6 @@ namespace IXBENO.Mobile.Pages
                 {
                     try
                     {
-                        var timeStarted = DateTime.Now;
                         EvaluateVehicleEditability(mainLayout, statusInfo);
                     }
                     catch (Exception ex)
@@ -222,7 +221,6 @@ namespace IXBENO.Mobile.Pages
                 {
                     try
                     {
-                        var timeStarted = DateTime.Now;
                         foreach (var updateState in toInvokeOnMain)
                         {
                             updateState();
@@ -252,7 +250,6 @@ namespace IXBENO.Mobile.Pages
 
         private void Init()
         {
-            var t = DateTime.Now;
             InitializeComponent();
             // Order matters here: mainLayout comes from the scroll view's content, and the three
             // section layouts are looked up inside it.
