@@ -84,10 +84,10 @@ namespace IXBENO.Mobile.Pages
 					refreshPendingItems?.Dispose();
 					refreshPendingItems = null;
 
-					var waitTime = DateTime.Now;
+					var waitStarted = DateTime.Now;
 					// Waits up to 10 seconds for an in-flight tick to clear its flag. The tick clears
 					// it off the main thread, because this wait holds the main thread.
-					while (isBackgroundTicking && DateTime.Now.Subtract(waitTime).TotalSeconds < 10)
+					while (isBackgroundTicking && DateTime.Now.Subtract(waitStarted).TotalSeconds < 10)
 						Task.Delay (1000).Wait ();
 				}
 				catch (Exception err)
@@ -380,13 +380,13 @@ namespace IXBENO.Mobile.Pages
 									}
 								});
 
-								var waitTill = DateTime.Now;
+								var waitStarted = DateTime.Now;
 								Task.Delay (2000).Wait ();
 
 								// Waits up to 30 seconds for the main-thread check to finish. If
 								// it throws, runningMainThread stays true and hasErrors keeps its
 								// previous value, so the loop runs again after the timeout.
-								while (runningMainThread && DateTime.Now.Subtract (waitTill).TotalSeconds < 30)
+								while (runningMainThread && DateTime.Now.Subtract (waitStarted).TotalSeconds < 30)
 									Task.Delay (2000).Wait ();
 							}
 
