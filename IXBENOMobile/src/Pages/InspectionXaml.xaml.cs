@@ -275,7 +275,7 @@ namespace IXBENO.Mobile.Pages
             SetTopButtonClicked("btnMechanical");
         }
 
-        private void PickerControlExterior_OnClicked(object btnSender, EventArgs e2)
+        private void PickerControlExterior_OnClicked(object btnSender, EventArgs e)
         {
             // Ignores a repeat tap while this popup is already showing, so a second modal is never
             // pushed on top of the first.
@@ -322,7 +322,7 @@ namespace IXBENO.Mobile.Pages
                 // for this type.
                 var lblTitle = UIHelpers.TitleHeader(DiskCache.AppraisalLookups.Content.ExteriorSubTypeNames.Single(i => i.Key == subType.Type).Value);
                 lblTitle.HorizontalOptions = LayoutOptions.CenterAndExpand;
-                lblTitle.SizeChanged += (a, b) => { contentLayout.ForceLayout(); };
+                lblTitle.SizeChanged += (sender, args) => { contentLayout.ForceLayout(); };
 
                 #region ========== STATE PICKER ==========
 
@@ -452,7 +452,7 @@ namespace IXBENO.Mobile.Pages
             }
         }
 
-        private void PickerControlInterior_OnClicked(object btnSender, EventArgs e2)
+        private void PickerControlInterior_OnClicked(object btnSender, EventArgs e)
         {
             // Same repeat-tap guard as the exterior popup.
             if (interiorDetailsPage != null && Navigation.ModalStack.Contains(interiorDetailsPage) && interiorDetailsPage.IsVisible)
@@ -488,7 +488,7 @@ namespace IXBENO.Mobile.Pages
                 };
                 var lblTitle = UIHelpers.TitleHeader(DiskCache.AppraisalLookups.Content.InteriorTypeNames.Single(i => i.Key == actualInteriorType.ToString()).Value);
                 lblTitle.HorizontalOptions = LayoutOptions.CenterAndExpand;
-                lblTitle.SizeChanged += (a, b) => { contentLayout.ForceLayout(); };
+                lblTitle.SizeChanged += (sender, args) => { contentLayout.ForceLayout(); };
 
                 #region ========== STATE PICKER ==========
 
@@ -537,7 +537,7 @@ namespace IXBENO.Mobile.Pages
             }
         }
 
-        private void PickerControlMechanical_OnClicked(object btnSender, EventArgs e2)
+        private void PickerControlMechanical_OnClicked(object btnSender, EventArgs e)
         {
             // Same repeat-tap guard as the exterior popup.
             if (mechanicalDetailsPage != null && Navigation.ModalStack.Contains(mechanicalDetailsPage) && mechanicalDetailsPage.IsVisible)
@@ -577,7 +577,7 @@ namespace IXBENO.Mobile.Pages
                 };
                 var lblTitle = UIHelpers.TitleHeader(DiskCache.AppraisalLookups.Content.MechanicalTypeNames.Single(i => i.Key == md.Type).Value);
                 lblTitle.HorizontalOptions = LayoutOptions.CenterAndExpand;
-                lblTitle.SizeChanged += (a, b) => { contentLayout.ForceLayout(); };
+                lblTitle.SizeChanged += (sender, args) => { contentLayout.ForceLayout(); };
 
                 #region ========== BUTTONS ==========
                 var lblStatesTypes = UIHelpers.TitleHeader("Conditions");
