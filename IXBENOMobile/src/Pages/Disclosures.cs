@@ -273,15 +273,14 @@ namespace IXBENO.Mobile.Pages {
                 // them run in one main-thread pass. The keys must be unique, because a second Add
                 // with the same key throws.
                 var toInvokeOnMainThread = new Dictionary<string, Action>();
-                foreach (DisclosureQuestion question in this.vehicle.Disclosures.OrderBy(d => d.Ordinal)) {
+                foreach (DisclosureQuestion q in this.vehicle.Disclosures.OrderBy(d => d.Ordinal)) {
                     // Controls are looked up by QuestionId in questionControls, which
                     // SetupControls built from the store question list. Every question on the
                     // vehicle must have the same id there, or the lookup throws and binding stops
                     // at the outer catch.
-                    StackLayout pnlQuestion = Find<StackLayout>(this.questionControls[question.QuestionId], $"{question.QuestionId}_QuestionLayout");
-                    StackLayout pnlExplain = question.ExplainValue == -1 ? null : Find<StackLayout>(this.questionControls[question.QuestionId], $"{question.QuestionId}_ExplainLayout");
-                    DisclosureQuestion q = question;
-                    var qType = (DisclosureQuestionType)Enum.Parse(typeof(DisclosureQuestionType), question.Type);
+                    StackLayout pnlQuestion = Find<StackLayout>(this.questionControls[q.QuestionId], $"{q.QuestionId}_QuestionLayout");
+                    StackLayout pnlExplain = q.ExplainValue == -1 ? null : Find<StackLayout>(this.questionControls[q.QuestionId], $"{q.QuestionId}_ExplainLayout");
+                    var qType = (DisclosureQuestionType)Enum.Parse(typeof(DisclosureQuestionType), q.Type);
                     switch (qType) {
                         case DisclosureQuestionType.DataDropdown:
                             // This walks the picker control's child tree (first child a Grid,
@@ -318,9 +317,9 @@ namespace IXBENO.Mobile.Pages {
                             // The yes/no item is found by the "{id}_{Type}" StyleId that
                             // SetupControls gave it. The null check skips recolouring when the
                             // item has no child grid.
-                            var yesNoGrid = (Grid)Find<YesNoQuestionItem>(pnlQuestion, $"{q.QuestionId}_{question.Type}").Children.FirstOrDefault();
+                            var yesNoGrid = (Grid)Find<YesNoQuestionItem>(pnlQuestion, $"{q.QuestionId}_{q.Type}").Children.FirstOrDefault();
                             if (yesNoGrid != null) {
-                                var yesNoButton = (YesNoChoiceButton)yesNoGrid.Children.Single(c => c.StyleId == q.QuestionId + "_" + question.Type);
+                                var yesNoButton = (YesNoChoiceButton)yesNoGrid.Children.Single(c => c.StyleId == q.QuestionId + "_" + q.Type);
                                 toInvokeOnMainThread.Add(
                                     q.QuestionId + q.Type + q.Text,
                                     () => { this.RecolourButtons(q.QuestionId, yesNoButton); });
