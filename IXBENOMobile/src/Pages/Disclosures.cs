@@ -639,10 +639,10 @@ namespace IXBENO.Mobile.Pages {
             var lstRetVal = new Dictionary<string, string>();
             try {
                 List<long> lstInvalidQuestions = this.vehicle.GetInvalidDisclosureQuestionAnswers(DiskCache.AppraisalLookups.Content.Locations);
-                foreach (long invalidAnswers in lstInvalidQuestions) {
+                foreach (long invalidQuestionId in lstInvalidQuestions) {
                     // Each invalid id must match exactly one disclosure. The result maps the id,
                     // as text, to the question text for display.
-                    lstRetVal.Add(invalidAnswers.ToString(), this.vehicle.Disclosures.Single(d => d.QuestionId == invalidAnswers).Text);
+                    lstRetVal.Add(invalidQuestionId.ToString(), this.vehicle.Disclosures.Single(d => d.QuestionId == invalidQuestionId).Text);
                 }
             }
             catch (Exception ex) {
