@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using IXBENO.Mobile.CustomControls;
 using IXBENO.Mobile.Helpers;
@@ -29,7 +28,6 @@ namespace IXBENO.Mobile.Pages
 			try
 			{
 				StyleId = this.GetType().Name;
-				var started = DateTime.Now;
 				SetupControls();
 
 				// The vehicle is only known once DataReady fires; until then Save would fail on a
@@ -48,7 +46,6 @@ namespace IXBENO.Mobile.Pages
 					{
 						try
 						{
-							var currTime = DateTime.Now;
 							EvaluateVehicleEditability(mainLayout, statusInfo);
 						}
 						catch (Exception e)
@@ -66,8 +63,6 @@ namespace IXBENO.Mobile.Pages
 
 		private void SetupControls()
 		{
-			System.Diagnostics.Stopwatch w = new Stopwatch ();
-			w.Start ();
 			BackgroundColor = UIHelpers.BackgroundColour(typeof(ContentPage));
 
 			mainLayout = new RelativeLayout()
@@ -239,7 +234,6 @@ namespace IXBENO.Mobile.Pages
 			{
 				return Injection.Dimension.GetPixelsFromDpi(30);
 			}));
-			w.Stop ();
 		}
 
 		private void BindData()
@@ -252,8 +246,6 @@ namespace IXBENO.Mobile.Pages
 				{
 					try
 					{
-						var now = DateTime.Now;
-
 						// A missing customer or null field shows as an empty entry, never as null
 						// text.
 						nameEntry.InputText			= vehicle.Customer?.FirstName ?? string.Empty;

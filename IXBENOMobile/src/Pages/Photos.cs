@@ -24,7 +24,6 @@ namespace IXBENO.Mobile.Pages
 		public Photos()
 		{
             StyleId = GetType().Name;
-            var methodStartTime = DateTime.Now;
 
 			BackgroundColor = UIHelpers.BackgroundColour(typeof(ContentPage));
 
@@ -82,8 +81,6 @@ namespace IXBENO.Mobile.Pages
 				{
 					try
 					{
-						var invokeStartTime = DateTime.Now;
-
 					    // _mainContent is null until DataReady has run, so status can arrive
 					    // before content exists.
 					    EvaluateVehicleEditability(_mainContent, statusInfo);
@@ -144,8 +141,6 @@ namespace IXBENO.Mobile.Pages
 		{
 		    try
 		    {
-		        var methodStartTime = DateTime.Now;
-
 		        // Creates the list so the lookups below and photo frames can add to it without
 		        // null checks.
 		        if (_vehicle.VehiclePhotos == null)
