@@ -21,7 +21,7 @@ namespace IXBENO.Mobile.Pages
 			{
 				// Xamarin.Forms converts the string into a FileImageSource, so "hamburger" must
 				// exist as a platform image resource.
-				Icon = (FileImageSource)"hamburger";
+				Icon = "hamburger";
 
 				Title = "Menu";
 				BackgroundColor = Colours.BackgroundColour(typeof(MasterPage));
