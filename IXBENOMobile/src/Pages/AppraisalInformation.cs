@@ -171,9 +171,9 @@ namespace IXBENO.Mobile.Pages
                 IXBENOApp.PAGE_AUCTION,
             };
 
-            foreach (var bar in tabs)
+            foreach (var tab in tabs)
             {
-                bar.InvokeDataReady(vehicle);
+                tab.InvokeDataReady(vehicle);
             }
         }
         public void NewStatusIsReady(MobileVehicleStatusInfo statusInfo)
@@ -189,9 +189,9 @@ namespace IXBENO.Mobile.Pages
                 IXBENOApp.PAGE_AUCTION,
             };
 
-            foreach (var bar in tabs)
+            foreach (var tab in tabs)
             {
-                bar.InvokeNewVehicleStatusReady(statusInfo);
+                tab.InvokeNewVehicleStatusReady(statusInfo);
             }
         }
         public void ReEvaluateTabVisibility(Vehicle vehicle)

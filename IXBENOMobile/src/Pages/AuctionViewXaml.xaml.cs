@@ -186,11 +186,11 @@ namespace IXBENO.Mobile.Pages
 
 						if (!response.BidSummaryData.IsBooked && !response.BidSummaryData.IsBookedManually)
 						{
-							long num = response.BidSummaryData.TimeRemainingInSeconds;
+							long secondsRemaining = response.BidSummaryData.TimeRemainingInSeconds;
 							TimeSpan timespan = new TimeSpan();
-							if (num > 0)
+							if (secondsRemaining > 0)
 							{
-								timespan = TimeSpan.FromSeconds(num);
+								timespan = TimeSpan.FromSeconds(secondsRemaining);
 							}
 							else
 							{
@@ -206,7 +206,7 @@ namespace IXBENO.Mobile.Pages
 								{
 									timer.Stop();
 								}
-								if (num > 0)
+								if (secondsRemaining > 0)
 								{
 									timer = new RefreshTimer(TimeSpan.FromSeconds(1), () => Device.BeginInvokeOnMainThread(() =>
 									{

@@ -121,7 +121,7 @@ namespace IXBENO.Mobile.Pages
 			// The scroll view does not pick up size changes of the relative layout by itself, so
 			// it is forced to lay out again whenever the layout resizes; without this the scroll
 			// range can stay at the old height.
-			mainLayout.SizeChanged += (a, b) => {
+			mainLayout.SizeChanged += (sender, e) => {
 				scrollView.ForceLayout();
 			};
 

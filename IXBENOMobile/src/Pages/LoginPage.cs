@@ -139,13 +139,13 @@ namespace IXBENO.Mobile.Pages
                                          // This copy is needed because the queued lambda runs
                                          // later. Without it, the lambda would capture the loop
                                          // variable after it had been decremented.
-                                         var year1 = year;
+                                         var queuedYear = year;
                                          // The year string is passed along with the queue item
                                          // type and Normal priority. Each year becomes its own
                                          // queue item, so the years download independently.
                                          BackgroundTaskQueue.Push(new QueueItem(QueueItemTypeEnum.Download_DecodeData, year.ToString(), TaskQueuePriority.Normal).DoWork(() =>
                                                                                                                                                            {
-                                                                                                                                                               var response = MobileService.GetDecodeData(new[] {year1});
+                                                                                                                                                               var response = MobileService.GetDecodeData(new[] {queuedYear});
 
                                                                                                                                                                // A null response saves nothing for that year.
                                                                                                                                                                if (response != null)
@@ -258,7 +258,7 @@ namespace IXBENO.Mobile.Pages
                                };
                 // Every edit to the user name re-evaluates whether the picker should be shown, so
                 // it appears as soon as a tester's name is typed.
-                _txtUserName.TextChanged += (a, b) => DecideIfCanShowEnvironmentPicker();
+                _txtUserName.TextChanged += (sender, e) => DecideIfCanShowEnvironmentPicker();
 
                 _txtPassword = new Entry
                                {

@@ -116,7 +116,7 @@ namespace IXBENO.Mobile.Pages
 				};
 
                 //This is needed for Android if we want the switch user button to be clickable
-                var children = new StackLayout
+                var menuLayout = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     Children = { ListView },
@@ -127,7 +127,7 @@ namespace IXBENO.Mobile.Pages
 
                 // The list is wrapped in a StackLayout and not used directly as Content, which the
                 // comment above ties to the button staying clickable on Android.
-                Content = children;
+                Content = menuLayout;
 			}
 			catch (Exception ex)
 			{

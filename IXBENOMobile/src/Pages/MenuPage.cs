@@ -29,16 +29,16 @@ namespace IXBENO.Mobile.Pages
 		/// Outside production, the environment name is appended, for example "View Appraisals **
 		/// ENV: Staging**".
 		/// </summary>
-		private string CheckEnvironment(string t)
+		private string CheckEnvironment(string pageTitle)
 		{
             // If environment is not production
             if (MobileService.Environment != IXBENOEnvironment.Production)
             {
                 // Append those environment to the title
-                t = t + " ** ENV: " + MobileService.Environment + "**";
+                pageTitle = pageTitle + " ** ENV: " + MobileService.Environment + "**";
             }
 
-            return t;
+            return pageTitle;
 		}
 
 	    private void InitDetailPage(Page detailPage)

@@ -101,13 +101,13 @@ namespace IXBENO.Mobile.Pages
 				// Frames fill the grid left to right, two per row: 5 children put the new frame at
 				// column 1, row 2.
 				var children = _grid.Children.Count;
-                var vvalue = children / 2; // because 2 cols
+                var row = children / 2; // because 2 cols
 				var col = 0;
 
 				if (children % 2 != 0)
 				    col = 1;
 
-                _grid.Children.Add(ImageHelper.CreateEditableVehiclePhotoFrame(null, MobileVehiclePhotoType.AllAdditional, 500, _vehicle), col, vvalue);
+                _grid.Children.Add(ImageHelper.CreateEditableVehiclePhotoFrame(null, MobileVehiclePhotoType.AllAdditional, 500, _vehicle), col, row);
 			};
 		}
 
@@ -161,7 +161,7 @@ namespace IXBENO.Mobile.Pages
 			    // Order sets the slot layout: all required tags, then only the optional and
 			    // inspection tags that already have photos, then the existing additional photos,
 			    // then one empty additional slot. Union removes duplicate type/name pairs.
-			    var towns = cachedAppraisalLookups.StorePhotoTags_Required
+			    var photoSlots = cachedAppraisalLookups.StorePhotoTags_Required
                     .Select(r => new System.Collections.Generic.KeyValuePair<MobileVehiclePhotoType, string>(MobileVehiclePhotoType.Required, r.Value))
                     .Union(cachedAppraisalLookups.StorePhotoTags_Optional.Where(tag => _vehicle.VehiclePhotos.Any(vp => vp.Name == tag.Value)).Select(r => new System.Collections.Generic.KeyValuePair<MobileVehiclePhotoType, string>(MobileVehiclePhotoType.Optional, r.Value)))
                     .Union(cachedAppraisalLookups.StorePhotoTags_VisualInspection.Where(tag => _vehicle.VehiclePhotos.Any(vp => vp.Name == tag.Value)).Select(r => new System.Collections.Generic.KeyValuePair<MobileVehiclePhotoType, string>(MobileVehiclePhotoType.VisualInspection, r.Value)))
@@ -173,7 +173,7 @@ namespace IXBENO.Mobile.Pages
 
                 // Moves to a new row after two columns, e.g. the third item lands at column 0, row
                 // 1.
-                foreach (var p in towns)
+                foreach (var p in photoSlots)
 				{
 					if (x > 1) // cols in [0,1]
 					{
