@@ -71,7 +71,7 @@ namespace IXBENO.Mobile.Pages
 				HorizontalOptions = LayoutOptions.FillAndExpand
 			};
 
-			var nextSwapeImage = new Image()
+			var nextSwipeImage = new Image()
 			{
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 				Source = UIHelpers.ImgSwipeRightSource,
@@ -84,7 +84,7 @@ namespace IXBENO.Mobile.Pages
 				(Parent as AppraisalInformation)?.GotoNextTab(null, IXBENOApp.PAGE_CUSTOMER);
 			};
 
-			nextSwapeImage.GestureRecognizers.Add(imageTapGesture);
+			nextSwipeImage.GestureRecognizers.Add(imageTapGesture);
 
 			var scrollView = new ScrollView
 			{
@@ -107,7 +107,7 @@ namespace IXBENO.Mobile.Pages
 									HorizontalOptions = LayoutOptions.StartAndExpand,
 									FontSize = Dimensions.LabelSizeTimes2
 								},
-								nextSwapeImage
+								nextSwipeImage
 							}
 						},
 						mainLayout
