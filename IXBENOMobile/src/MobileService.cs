@@ -527,9 +527,9 @@ namespace IXBENO.Mobile
 								chunkIndexesToRetry = completeResponse.Item1.ChunkIndexesMissing ?? new List<int>();
 							}
 						}
-						catch (Exception eee)
+						catch (Exception ex)
 						{
-							DiskCache.LogError("MobileService.SaveVehiclePhoto for vehicle: " + item.AdditionalDetail, eee);
+							DiskCache.LogError("MobileService.SaveVehiclePhoto for vehicle: " + item.AdditionalDetail, ex);
 							success = false;
 							retryCount--;
 						}
