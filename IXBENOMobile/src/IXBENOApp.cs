@@ -118,10 +118,10 @@ namespace IXBENO.Mobile
 		static internal void Init()
 		{
 			var env   = MobileService.Environment;
-			var sUser = DiskCache.LoginResponseCache.Content.UserId;
-			var sStore= DiskCache.LoginResponseCache.Content.StoreId;
+			var userId = DiskCache.LoginResponseCache.Content.UserId;
+			var storeId = DiskCache.LoginResponseCache.Content.StoreId;
 
-			DiskCache.Init(env, sUser, sStore);
+			DiskCache.Init(env, userId, storeId);
 		}
 
 		protected override void OnResume ()
@@ -139,8 +139,8 @@ namespace IXBENO.Mobile
 			{
 				try
 				{
-					var t = DateTime.Now;
-					while (BackgroundTaskQueue.Any () && (DateTime.Now.Subtract(t).TotalSeconds < 30.0))
+					var sleepStartedAt = DateTime.Now;
+					while (BackgroundTaskQueue.Any () && (DateTime.Now.Subtract(sleepStartedAt).TotalSeconds < 30.0))
 					{
 						// A synchronous wait, because OnSleep is void and has to hold the thread
 						// until the queue is empty or the time runs out.
