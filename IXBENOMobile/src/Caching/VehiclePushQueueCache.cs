@@ -73,10 +73,10 @@ namespace IXBENO.Mobile.Caching
 			// one, so only the latest edit of each kind is uploaded.
 			lock (VehicleUploadCheckLock)
 			{
-				_vehiclePushQueue.Content.RemoveAll(v2 =>
-					 v2.MobileGuid == vehiclePushQueueItem.MobileGuid
-					 && v2.SaveType == vehiclePushQueueItem.SaveType
-					 && v2.AdditionalDetail == vehiclePushQueueItem.AdditionalDetail
+				_vehiclePushQueue.Content.RemoveAll(existing =>
+					 existing.MobileGuid == vehiclePushQueueItem.MobileGuid
+					 && existing.SaveType == vehiclePushQueueItem.SaveType
+					 && existing.AdditionalDetail == vehiclePushQueueItem.AdditionalDetail
 				);
 				_vehiclePushQueue.Content.Add(vehiclePushQueueItem);
 				_vehiclePushQueue.Save();
@@ -148,13 +148,13 @@ namespace IXBENO.Mobile.Caching
 				{
 					return;
 				}
-				bool hasItems, forceifitems;
-				findOutIfWorkIsDue(out hasItems, out forceifitems);
+				bool hasItems, hasItemsDueNow;
+				findOutIfWorkIsDue(out hasItems, out hasItemsDueNow);
 				while (hasItems)
 				{
 					// Waits, rather than working, while items exist but none is due yet, unless
 					// forceProcessing is set.
-					if (forceifitems || forceProcessing)
+					if (hasItemsDueNow || forceProcessing)
 					{
 						VehiclePushQueueItem item = null;
 						lock (VehicleUploadCheckLock)
@@ -244,12 +244,12 @@ namespace IXBENO.Mobile.Caching
 							}
 						}
 					}
-					findOutIfWorkIsDue(out hasItems, out forceifitems);
+					findOutIfWorkIsDue(out hasItems, out hasItemsDueNow);
 					// While items remain and none is due, the loop polls once a second.
-					if (hasItems && !forceifitems && !forceProcessing)
+					if (hasItems && !hasItemsDueNow && !forceProcessing)
 					{
 						Task.Delay(1000).Wait();
-						findOutIfWorkIsDue(out hasItems, out forceifitems);
+						findOutIfWorkIsDue(out hasItems, out hasItemsDueNow);
 					}
 				}
 			}
