@@ -96,7 +96,7 @@ namespace IXBENO.Mobile.TaskQueueing {
                     _items.Remove( queueItem );
                 }
             }
-            var itemsToRun = items.SelectMany( q2 => q2.Work ).ToArray( );
+            var itemsToRun = items.SelectMany( queueItem => queueItem.Work ).ToArray( );
             foreach ( var t in itemsToRun ) {
                 t.RunSynchronously( );
             }
