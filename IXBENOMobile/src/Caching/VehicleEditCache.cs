@@ -97,10 +97,8 @@ namespace IXBENO.Mobile.Caching
 
         public void SavePhoto(Vehicle v, VehiclePhoto vehiclePhoto)
         {
-            var vpq = DiskCache.VehiclePushQueue;
-
             // A photo is only queued for upload; the vehicle file is not rewritten.
-            vpq.EnqueueAndReplaceIfDuplicate(new VehiclePushQueueItem
+            DiskCache.VehiclePushQueue.EnqueueAndReplaceIfDuplicate(new VehiclePushQueueItem
             {
                 DateScheduledFor = DateTime.Now,
                 OriginalScheduledDate = DateTime.Now,
