@@ -70,7 +70,7 @@ namespace IXBENO.Mobile.CustomControls
             // The one-unit padding shows this layout's frame colour around the white inner
             // container, which forms the border.
             this.Padding = Helpers.UIHelpers.GetCustomPadding(1, 1, 1, 1);
-            this.BackgroundColor = Helpers.UIHelpers.VehicelDetailsFrameColor;
+            this.BackgroundColor = Helpers.UIHelpers.VehicleDetailsFrameColor;
             var picContainerTap = new TapGestureRecognizer();
             // Tapping anywhere on the row opens the picker. It is unfocused first so that a picker
             // still holding focus opens again.

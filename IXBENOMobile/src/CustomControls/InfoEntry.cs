@@ -17,7 +17,7 @@ namespace IXBENO.Mobile.CustomControls
         public InfoEntry()
         {
             Padding = new Thickness(FrameThickness, FrameThickness, FrameThickness, FrameThickness);
-            BackgroundColor = UIHelpers.VehicelDetailsFrameColor;
+            BackgroundColor = UIHelpers.VehicleDetailsFrameColor;
 
             Hint = new TextViewBold
             {

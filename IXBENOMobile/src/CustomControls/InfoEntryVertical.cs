@@ -46,7 +46,7 @@ namespace IXBENO.Mobile.CustomControls
             // Half of a two-pixel width on each side, so the edge shows about one pixel of the
             // frame colour.
             Padding = new Thickness(px / 2, px / 2, px / 2, px / 2);
-            BackgroundColor = UIHelpers.VehicelDetailsFrameColor;
+            BackgroundColor = UIHelpers.VehicleDetailsFrameColor;
             Children.Add(grid);
         }
 

@@ -103,7 +103,7 @@ namespace IXBENO.Mobile.CustomControls
 
             var px = Injection.Dimension.GetPixelsFromDpi(2);
             Padding = new Thickness(px / 2, px / 2, px / 2, px / 2);
-            BackgroundColor = UIHelpers.VehicelDetailsFrameColor;
+            BackgroundColor = UIHelpers.VehicleDetailsFrameColor;
 
             // One recognizer is put on every layer, so a tap anywhere on the row opens the picker.
             var tap = new TapGestureRecognizer();

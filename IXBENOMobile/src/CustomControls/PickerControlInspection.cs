@@ -142,7 +142,7 @@ namespace IXBENO.Mobile.CustomControls
             // around the white content.
             var marginSize = Injection.Dimension.GetPixelsFromDpi(1);
             this.Padding = new Thickness(0, marginSize, 0, marginSize);
-            this.BackgroundColor = UIHelpers.VehicelDetailsFrameColor;
+            this.BackgroundColor = UIHelpers.VehicleDetailsFrameColor;
             // One recognizer is shared by the content, inner and outer layouts so a tap anywhere
             // on the row raises Clicked. Handlers get this control as sender and null event args.
             var tap = new TapGestureRecognizer();

@@ -66,7 +66,7 @@ namespace IXBENO.Mobile.CustomControls
             // Added after the row, so the separator always sits below the question.
             Children.Add(new StackLayout
             {
-                BackgroundColor = UIHelpers.UpselSeparatorColor,
+                BackgroundColor = UIHelpers.UpsellSeparatorColor,
                 HeightRequest = 2
             });
 

@@ -77,7 +77,7 @@ namespace IXBENO.Mobile.CustomControls
             {
                 this.Children.Add(new StackLayout
                 {
-                    BackgroundColor = UIHelpers.UpselSeparatorColor,
+                    BackgroundColor = UIHelpers.UpsellSeparatorColor,
                     HeightRequest = 2
                 });
             }

@@ -303,7 +303,7 @@ namespace IXBENO.Mobile.Helpers
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 StyleId = photoType == MobileVehiclePhotoType.AllAdditional ? "add_vehicle" : "",
                 Children = {zstack},
-                BackgroundColor = photoType == MobileVehiclePhotoType.Required ? UIHelpers.VehicelDetailsFrameColor : UIHelpers.GreenColor,
+                BackgroundColor = photoType == MobileVehiclePhotoType.Required ? UIHelpers.VehicleDetailsFrameColor : UIHelpers.GreenColor,
                 Padding = new Xamarin.Forms.Thickness(frameStackLayout, frameStackLayout, frameStackLayout, frameStackLayout)
             };
 

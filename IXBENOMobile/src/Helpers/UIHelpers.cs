@@ -17,7 +17,7 @@ namespace IXBENO.Mobile.Helpers
         #region Color Variables
 
         public static Color GreenColor = Color.FromHex("#6dbb07");
-        public static Color UpselSeparatorColor = Color.FromHex("#ccced3");
+        public static Color UpsellSeparatorColor = Color.FromHex("#ccced3");
         public static string EditTextInputColorString = "#000000";
         public static string PlaceHolderColorString = "#b9b9b9";
         public static Color TitleHintColor = Color.FromHex("#666666");
@@ -25,7 +25,7 @@ namespace IXBENO.Mobile.Helpers
         public static Color PlaceHolderColor = Color.FromHex(PlaceHolderColorString);
         public static Color BlueColor = Color.FromHex("#1c4780");
         public static Color GrayColor = Color.FromHex("#a8a8a8");
-        public static Color VehicelDetailsFrameColor = Color.FromHex("#d6d8db");
+        public static Color VehicleDetailsFrameColor = Color.FromHex("#d6d8db");
         public static Color ListCellElementColor = Color.FromHex("#adb3b6");
         public static Color ListCellItemBackgroundColor = Color.White;
         public static Color HeaderColor = Color.FromHex("#babcbf");
