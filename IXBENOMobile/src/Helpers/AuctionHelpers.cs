@@ -11,7 +11,7 @@ namespace IXBENO.Mobile.Helpers
 		{
 			// A vehicle counts when its disposition code matches the name of any MobileActiveCode
 			// value, or when it is on auction. A missing code compares as an empty string.
-			return Utilities.ListOfEnumNames<MobileActiveCode>().Select((MobileActiveCode t) => t.ToString()).ToList().Contains((v?.Details?.StatusInfo?.DispositionCode ?? string.Empty)) ||
+			return Utilities.ListOfEnumValues<MobileActiveCode>().Select((MobileActiveCode t) => t.ToString()).ToList().Contains((v?.Details?.StatusInfo?.DispositionCode ?? string.Empty)) ||
 				   IsVehicleOnAuction(v);
 		}
 

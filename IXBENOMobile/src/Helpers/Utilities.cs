@@ -10,7 +10,7 @@ namespace IXBENO.Mobile.Helpers
         /// Enum.GetValues returns an untyped Array, hence the cast through IEnumerable. Values come
         /// out in order of their underlying numbers.
         /// </summary>
-        public static List<T> ListOfEnumNames<T>() where T : struct
+        public static List<T> ListOfEnumValues<T>() where T : struct
         {
             return ((IEnumerable)System.Enum.GetValues(typeof(T))).Cast<T>().ToList();
         }
