@@ -29,15 +29,15 @@ namespace IXBENO.Mobile.CustomControls
                 WidthRequest = Dimensions.ButtonImageSize
             };
 
-            var tgc2Yes = new TapGestureRecognizer();
-            tgc2Yes.Tapped += (s, e) =>
+            var yesTap = new TapGestureRecognizer();
+            yesTap.Tapped += (s, e) =>
             {
                 // Selected is set before the event is raised, so a YesClicked handler already
                 // reads true.
                 this.Selected = true;
                 this.YesClicked?.Invoke(this, EventArgs.Empty);
             };
-            yesButton.GestureRecognizers.Add(tgc2Yes);
+            yesButton.GestureRecognizers.Add(yesTap);
             this.Children.Add(yesButton);
 
             noButton = new ThumbImageView
@@ -46,15 +46,15 @@ namespace IXBENO.Mobile.CustomControls
                 HeightRequest = Dimensions.ButtonImageSize,
                 WidthRequest = Dimensions.ButtonImageSize
             };
-            var tgc2No = new TapGestureRecognizer();
-            tgc2No.Tapped += (s, e) =>
+            var noTap = new TapGestureRecognizer();
+            noTap.Tapped += (s, e) =>
             {
                 // Selected is set before the event is raised, so a NoClicked handler already reads
                 // false.
                 this.Selected = false;
                 this.NoClicked?.Invoke(this, EventArgs.Empty);
             };
-            noButton.GestureRecognizers.Add(tgc2No);
+            noButton.GestureRecognizers.Add(noTap);
             this.Children.Add(noButton);
         }
 
@@ -130,15 +130,15 @@ namespace IXBENO.Mobile.CustomControls
                 WidthRequest = Dimensions.ButtonImageSize
             };
 
-            var tgc2Yes = new TapGestureRecognizer();
-            tgc2Yes.Tapped += (s, e) =>
+            var yesTap = new TapGestureRecognizer();
+            yesTap.Tapped += (s, e) =>
             {
                 // Selected is set before the event is raised, so handlers already see the new
                 // value.
                 this.Selected = YesNoNAEnum.Yes;
                 this.YesClicked?.Invoke(this, EventArgs.Empty);
             };
-            yesButton.GestureRecognizers.Add(tgc2Yes);
+            yesButton.GestureRecognizers.Add(yesTap);
             this.Children.Add(yesButton);
 
             noButton = new ThumbImageView
@@ -147,13 +147,13 @@ namespace IXBENO.Mobile.CustomControls
                 HeightRequest = Dimensions.ButtonImageSize,
                 WidthRequest = Dimensions.ButtonImageSize
             };
-            var tgc2No = new TapGestureRecognizer();
-            tgc2No.Tapped += (s, e) =>
+            var noTap = new TapGestureRecognizer();
+            noTap.Tapped += (s, e) =>
             {
                 this.Selected = YesNoNAEnum.No;
                 this.NoClicked?.Invoke(this, EventArgs.Empty);
             };
-            noButton.GestureRecognizers.Add(tgc2No);
+            noButton.GestureRecognizers.Add(noTap);
             this.Children.Add(noButton);
 
             naButton = new ThumbImageView()
@@ -163,13 +163,13 @@ namespace IXBENO.Mobile.CustomControls
                 WidthRequest = Dimensions.ButtonImageSize
             };
 
-            var tgc2Na = new TapGestureRecognizer();
-            tgc2Na.Tapped += (s, e) =>
+            var naTap = new TapGestureRecognizer();
+            naTap.Tapped += (s, e) =>
             {
                 this.Selected = YesNoNAEnum.NA;
                 this.NAClicked?.Invoke(this, EventArgs.Empty);
             };
-            naButton.GestureRecognizers.Add(tgc2Na);
+            naButton.GestureRecognizers.Add(naTap);
             this.Children.Add(naButton);
         }
 
