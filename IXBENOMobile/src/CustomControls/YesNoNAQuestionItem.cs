@@ -61,15 +61,15 @@ namespace IXBENO.Mobile.CustomControls
                 LineBreakMode = LineBreakMode.WordWrap
             };
 
-            var s1 = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
-            s1.Children.Add(this._question);
+            var questionLayout = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
+            questionLayout.Children.Add(this._question);
 
-            // s2 is the row: the label and the buttons side by side.
-            var s2 = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
-            s2.Children.Add(s1);
-            s2.Children.Add(this.AnswerButton);
+            // The row holds the label and the buttons side by side.
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+            row.Children.Add(questionLayout);
+            row.Children.Add(this.AnswerButton);
 
-            this.Children.Add(s2);
+            this.Children.Add(row);
 
             // The separator is added when notLast is false. The item itself stacks vertically, so
             // it is laid out under the row.

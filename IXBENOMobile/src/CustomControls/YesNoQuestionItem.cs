@@ -64,12 +64,12 @@ namespace IXBENO.Mobile.CustomControls
                 LineBreakMode = LineBreakMode.WordWrap
             };
 
-            var s1 = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
-            s1.Children.Add(this._question);
+            var questionLayout = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand };
+            questionLayout.Children.Add(this._question);
 
             // A single row split 2:1. On a 300-wide row, the question gets 200 and the buttons get
             // 100.
-            var g = new Grid
+            var grid = new Grid
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -87,10 +87,10 @@ namespace IXBENO.Mobile.CustomControls
                 }
             };
 
-            g.Children.Add(s1, 0, 0);
-            g.Children.Add(this.AnswerButton, 1, 0);
+            grid.Children.Add(questionLayout, 0, 0);
+            grid.Children.Add(this.AnswerButton, 1, 0);
 
-            this.Children.Add(g);
+            this.Children.Add(grid);
 
 
             // The outer StackLayout keeps its default vertical orientation, so the separator goes
