@@ -23,7 +23,7 @@ namespace IXBENO.Mobile.CustomControls
                 WidthRequest = Helpers.Dimensions.ButtonImageSize,
                 Source = "minus.png"
             };
-            var countButton = new Label
+            var countLabel = new Label
             {
                 BackgroundColor = Color.White,
                 Text = NA,
@@ -33,7 +33,7 @@ namespace IXBENO.Mobile.CustomControls
                 HeightRequest = Helpers.Dimensions.ButtonImageSize,
                 WidthRequest = Helpers.Dimensions.ButtonImageSize
             };
-            this.CountLabel = countButton;
+            this.CountLabel = countLabel;
             var plusButton = new ThumbImageView
             {
                 BackgroundColor = Helpers.UIHelpers.BlueColor,

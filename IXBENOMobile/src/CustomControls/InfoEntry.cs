@@ -133,8 +133,8 @@ namespace IXBENO.Mobile.CustomControls
             {
                 // Strips everything but digits and dots, so existing dashes, spaces and
                 // parentheses never pile up as the user types.
-                var x = Regex.Replace(Input.Text, "[^0-9.]", string.Empty);
-                var formattedNumber = PhoneFormat(x);
+                var digits = Regex.Replace(Input.Text, "[^0-9.]", string.Empty);
+                var formattedNumber = PhoneFormat(digits);
                 Input.Text = formattedNumber;
             }
         }

@@ -14,7 +14,7 @@ namespace IXBENO.Mobile.CustomControls
             HorizontalOptions = LayoutOptions.FillAndExpand;
             VerticalOptions = LayoutOptions.FillAndExpand;
 
-            var grid = new StackLayout()
+            var container = new StackLayout()
             {
                 Padding = UIHelpers.GetCustomPadding(7, 6, 7, 6),
                 BackgroundColor = Color.White,
@@ -39,15 +39,15 @@ namespace IXBENO.Mobile.CustomControls
             };
             ViewEntry.Unfocused += OnEditTextUnfocused;
 
-            grid.Children.Add(ViewTitle);
-            grid.Children.Add(ViewEntry);
+            container.Children.Add(ViewTitle);
+            container.Children.Add(ViewEntry);
 
             var px = Injection.Dimension.GetPixelsFromDpi(2);
             // Half of a two-pixel width on each side, so the edge shows about one pixel of the
             // frame colour.
             Padding = new Thickness(px / 2, px / 2, px / 2, px / 2);
             BackgroundColor = UIHelpers.VehicleDetailsFrameColor;
-            Children.Add(grid);
+            Children.Add(container);
         }
 
         public EntryWithoutPadding ViewEntry { get; }

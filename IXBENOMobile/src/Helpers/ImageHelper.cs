@@ -246,14 +246,14 @@ namespace IXBENO.Mobile.Helpers
                                     // Read before the queue: a photo saved by then is in the queue
                                     // or already sent.
                                     var saveIsOver = resizeAndSyncIsOver;
-                                    var itemInQueue = DiskCache.VehiclePushQueue.GetPendingList(v.MobileGuid);
+                                    var pendingItems = DiskCache.VehiclePushQueue.GetPendingList(v.MobileGuid);
                                     // Queue entries are matched by the text "Photo: " followed by
                                     // the photo name.
-                                    var isPhotoInQueue = itemInQueue.Any(x =>
+                                    var isPhotoInQueue = pendingItems.Any(x =>
                                         x.Item1 == "Photo: " + (isExtraPhoto ? extraTagName : tagName));
                                     if (isPhotoInQueue)
                                     {
-                                        while ((itemInQueue = DiskCache.VehiclePushQueue.GetPendingList(v.MobileGuid)).Any(x => x.Item1 == "Photo: " + (isExtraPhoto ? extraTagName : tagName)))
+                                        while ((pendingItems = DiskCache.VehiclePushQueue.GetPendingList(v.MobileGuid)).Any(x => x.Item1 == "Photo: " + (isExtraPhoto ? extraTagName : tagName)))
                                         {
                                             actionIsCompleted = false;
                                         }
@@ -296,7 +296,7 @@ namespace IXBENO.Mobile.Helpers
             zstack.Children.Add(descriptorZstack);
             zstack.Children.Add(activityIndicator);
 
-            var frameStackLayout = Injection.Dimension.GetPixelsFromDpi(5);
+            var framePadding = Injection.Dimension.GetPixelsFromDpi(5);
             var photoFrame = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -304,7 +304,7 @@ namespace IXBENO.Mobile.Helpers
                 StyleId = photoType == MobileVehiclePhotoType.AllAdditional ? "add_vehicle" : "",
                 Children = {zstack},
                 BackgroundColor = photoType == MobileVehiclePhotoType.Required ? UIHelpers.VehicleDetailsFrameColor : UIHelpers.GreenColor,
-                Padding = new Xamarin.Forms.Thickness(frameStackLayout, frameStackLayout, frameStackLayout, frameStackLayout)
+                Padding = new Xamarin.Forms.Thickness(framePadding, framePadding, framePadding, framePadding)
             };
 
             return photoFrame;

@@ -166,7 +166,7 @@ namespace IXBENO.Mobile.Helpers
         public static Label Label(string txt, LayoutOptions? horiz = null, LayoutOptions? vert = null, bool isVisible = true, double fontSize = 1d, FontAttributes? fontAttributes = null, Color? textColoured = null)
         {
 
-            var c = new Label
+            var label = new Label
             {
                 Text = txt,
                 FontSize = Dimension.GetLabelSize() * fontSize,
@@ -176,8 +176,8 @@ namespace IXBENO.Mobile.Helpers
                 TextColor = textColoured ?? Colour(typeof(Label)),
                 FontAttributes = fontAttributes ?? FontAttributes.None
             };
-            c.VerticalTextAlignment = TextAlignment.Center;
-            return c;
+            label.VerticalTextAlignment = TextAlignment.Center;
+            return label;
         }
 
         public static TextView TitleHeader(string name)
