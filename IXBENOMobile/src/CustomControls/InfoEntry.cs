@@ -162,8 +162,6 @@ namespace IXBENO.Mobile.CustomControls
                 return n;
             }
 
-            var phoneNumber = string.Empty;
-
             if (n.Length > 3 && n.Length <= 7)
             {
                 return $"{n.Substring(0, 3)}-{n.Substring(3)}";
@@ -180,7 +178,7 @@ namespace IXBENO.Mobile.CustomControls
                 return $"{n.Substring(0, n.Length - 10)} ({n.Substring(n.Length - 10, 3)}) {n.Substring(n.Length - 10 + 3, 3)}-{n.Substring(n.Length - 10 + 6)}";
             }
 
-            return phoneNumber;
+            return string.Empty;
         }
     }
 }

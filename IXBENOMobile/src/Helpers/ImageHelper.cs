@@ -270,7 +270,7 @@ namespace IXBENO.Mobile.Helpers
                                 Device.BeginInvokeOnMainThread(() => {
                                     activityIndicator.IsRunning = false;
                                     activityIndicator.IsVisible = false;
-                                    (img).Opacity = 1;
+                                    img.Opacity = 1;
                                 });
                                 
                             });

@@ -270,7 +270,6 @@ namespace IXBENO.Mobile.Helpers
         public static string GetResourceContent(string resourceName)
         {
             var assem = typeof(UIHelpers).GetTypeInfo().Assembly;
-            var names = assem.GetManifestResourceNames();
             Stream stream = assem.GetManifestResourceStream(resourceName);
             string contents = "";
             if (stream != null)
