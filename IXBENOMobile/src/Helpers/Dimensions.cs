@@ -48,15 +48,15 @@ namespace IXBENO.Mobile.Helpers
         }
 
         /// <summary>
-        /// The cast truncates toward zero, so a fractional result such as 29.7 becomes 29.
+        /// GetDimensionInDpi truncates toward zero, so a fractional result such as 29.7 becomes 29.
         /// </summary>
         public static int GetDimensionsInDpi30
         {
-            get { return (int)Injection.Dimension.GetDimensionInDpi(30);}
+            get { return Injection.Dimension.GetDimensionInDpi(30);}
         }
         public static int GetDimensionsInDpi60
         {
-            get { return (int)Injection.Dimension.GetDimensionInDpi(60);}
+            get { return Injection.Dimension.GetDimensionInDpi(60);}
         }
         /// <summary>
         /// Negated one-unit pixel width, for example -3 when one unit maps to 3 pixels.
