@@ -317,7 +317,7 @@ namespace IXBENO.Mobile.Helpers
         /// <param name="maxwidth"></param>
         /// <param name="maxHeight"></param>
         /// <returns></returns>
-        public static string RotateAndShrinkJpeg(string filePath, int maxwidth=1024, int maxHeight=1024)
+        public static string RotateAndShrinkJpeg(string filePath, int maxwidth=ImageWidthFullSize, int maxHeight=ImageWidthFullSize)
         {
             // The result is the path of the resized file, which callers load with
             // ImageSource.FromFile.
