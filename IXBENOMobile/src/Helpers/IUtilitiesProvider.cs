@@ -14,7 +14,7 @@ namespace IXBENO.Mobile.Helpers
 		T? ToNullable<T>(object obj) where T : struct;
 		bool AreEquivalent<T>(T item1, T item2) where T : new();
 		void StreamToFile(Stream input, string fileOut);
-		List<T> ListOfEnumNames<T>();
+		List<T> ListOfEnumValues<T>();
 		T Clone<T>(T obj);
 
 	}

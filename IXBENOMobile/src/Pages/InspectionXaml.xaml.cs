@@ -327,7 +327,7 @@ namespace IXBENO.Mobile.Pages
                 #region ========== STATE PICKER ==========
 
                 var lstStates = new PickerControl("State:", string.Empty);
-                foreach (var name in Injection.Utilities.ListOfEnumNames<MobileExteriorStateTypes>())
+                foreach (var name in Injection.Utilities.ListOfEnumValues<MobileExteriorStateTypes>())
                 {
                     lstStates.ViewPicker.Items.Add(name.ToString().Replace("_", " "));
                 }
@@ -360,7 +360,7 @@ namespace IXBENO.Mobile.Pages
                 #region ========== TYPE DAMAGE BUTTONS ==========
                 var lblStatesTypes = UIHelpers.TitleHeader("Type");
                 var buttons = new List<Button>();
-                foreach (var name in Injection.Utilities.ListOfEnumNames<MobileExteriorDamageTypes>())
+                foreach (var name in Injection.Utilities.ListOfEnumValues<MobileExteriorDamageTypes>())
                 {
                     var button = new Button
                     {
@@ -493,7 +493,7 @@ namespace IXBENO.Mobile.Pages
                 #region ========== STATE PICKER ==========
 
                 var lstStates = new PickerControl("State:", string.Empty);
-                foreach (var name in Injection.Utilities.ListOfEnumNames<MobileInteriorStateTypes>())
+                foreach (var name in Injection.Utilities.ListOfEnumValues<MobileInteriorStateTypes>())
                 {
                     lstStates.ViewPicker.Items.Add(name.ToString().Replace("_", " "));
                 }

@@ -83,10 +83,9 @@ namespace IXBENO.Mobile.Droid.Helpers
         }
 
         /// <summary>
-        /// Despite the name, this returns enum values, not their names, and it returns null when T
-        /// is not an enum.
+        /// Returns null when T is not an enum.
         /// </summary>
-        public List<T> ListOfEnumNames<T>()
+        public List<T> ListOfEnumValues<T>()
         {
             var enumtype = typeof(T);
             if (enumtype.IsEnum)
