@@ -224,7 +224,7 @@ namespace IXBENO.Mobile.Helpers
                                     { // makes the CreateEditableVehiclePhotoFrame of the additional image appear on the additional page
                                         // Lets the additional-photos page add a fresh empty frame
                                         // for the next extra photo.
-                                        IXBENOApp.PAGE_PHOTOS.InvokeAddtionalPhotoAdded();
+                                        IXBENOApp.PAGE_PHOTOS.InvokeAdditionalPhotoAdded();
                                     }
 
                                     // schedule image for uploading while the UI shows the thumbnail

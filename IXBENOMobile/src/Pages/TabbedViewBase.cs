@@ -71,7 +71,7 @@ namespace IXBENO.Mobile.Pages
             handler?.Invoke();
         }
 
-        public void InvokeAddtionalPhotoAdded()
+        public void InvokeAdditionalPhotoAdded()
         {
             var handler = AdditionalPhotoAdded;
             handler?.Invoke();
