@@ -195,7 +195,7 @@ namespace IXBENO.Mobile.Helpers
         /// A select button gets its colour from the selected state. Any other button gets the plain
         /// button background.
         /// </summary>
-        public static Button Button(string txt, bool pressed = false, bool isSelected = false, string id = null)
+        public static Button Button(string txt, bool isSelectButton = false, bool isSelected = false, string id = null)
         {
             var b = new Button
             {
@@ -205,7 +205,7 @@ namespace IXBENO.Mobile.Helpers
                 StyleId = id,
                 BorderRadius = 2
             };
-            if (pressed)
+            if (isSelectButton)
                 SetSelectButtonValue(b, isSelected);
             else
                 b.BackgroundColor = BackgroundColour(typeof(Button));

@@ -211,7 +211,7 @@ namespace IXBENO.Mobile.Pages
 				foreach (var buttonText in buttonsSource)
 				{
 					var button = UIHelpers.Button (
-						buttonText.Replace ("Tires_", string.Empty).Replace ("_", " "), pressed: true, id: buttonText);
+						buttonText.Replace ("Tires_", string.Empty).Replace ("_", " "), isSelectButton: true, id: buttonText);
 					button.Clicked += BtnTiresOnClicked;
 					layoutTireConditions.Children.Add (button);
 				}
