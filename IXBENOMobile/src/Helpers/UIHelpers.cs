@@ -161,15 +161,15 @@ namespace IXBENO.Mobile.Helpers
 
         /// <summary>
         /// Null layout options fall back to Fill. The font size is the standard label size times
-        /// fontSize, so 1.5 gives half again as large.
+        /// fontScale, so 1.5 gives half again as large.
         /// </summary>
-        public static Label Label(string txt, LayoutOptions? horiz = null, LayoutOptions? vert = null, bool isVisible = true, double fontSize = 1d, FontAttributes? fontAttributes = null, Color? textColoured = null)
+        public static Label Label(string txt, LayoutOptions? horiz = null, LayoutOptions? vert = null, bool isVisible = true, double fontScale = 1d, FontAttributes? fontAttributes = null, Color? textColoured = null)
         {
 
             var label = new Label
             {
                 Text = txt,
-                FontSize = Dimension.GetLabelSize() * fontSize,
+                FontSize = Dimension.GetLabelSize() * fontScale,
                 IsVisible = isVisible,
                 HorizontalOptions = horiz ?? LayoutOptions.Fill,
                 VerticalOptions = vert ?? LayoutOptions.Fill,

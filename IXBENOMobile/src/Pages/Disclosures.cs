@@ -165,7 +165,7 @@ namespace IXBENO.Mobile.Pages {
                                         q.Text,
                                         LayoutOptions.FillAndExpand,
                                         LayoutOptions.StartAndExpand,
-                                        fontSize: 1));
+                                        fontScale: 1));
 
                                 var btnYes = UIHelpers.PaddedButton("Yes", true, false, $"{q.QuestionId}_Yes");
                                 btnYes.VerticalOptions = LayoutOptions.Center;
