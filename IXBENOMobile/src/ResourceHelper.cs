@@ -51,7 +51,7 @@ namespace IXBENO.Mobile {
 		/// folder.
 		/// </summary>
 		private static string debugMsgDetailsReplace = null;
-        public static void RunExclusively(string fromWhere, ResourceLockCategory category, Action action, params string[] quickLockConsumers)
+        public static void RunExclusively(string fromWhere, ResourceLockCategory category, Action action, params string[] resources)
 		{
 			var wasSlow = false;
             var waitStartedAt = DateTime.Now;
@@ -62,7 +62,7 @@ namespace IXBENO.Mobile {
 
 			// At least one detail is required. With none, sDetails is empty and Substring(0, -2)
 			// throws before any lock is taken.
-			string sDetails = quickLockConsumers.Aggregate (string.Empty, (current, d) => current + d.Replace(debugMsgDetailsReplace, string.Empty) + ", ");
+			string sDetails = resources.Aggregate (string.Empty, (current, d) => current + d.Replace(debugMsgDetailsReplace, string.Empty) + ", ");
 			sDetails = sDetails.Substring (0, sDetails.Length - 2);
 
 			string id = String.Format ("{0} {1} ({2})", fromWhere, category, sDetails);
@@ -86,10 +86,10 @@ namespace IXBENO.Mobile {
 					// Blocks while any requested detail is already held in this category.
 					// Otherwise every detail is claimed in the same locked step, so two callers
 					// cannot both pass.
-					loop = ResourceLocks[category].Any(r => quickLockConsumers.Any (d => d.ToLower() == r.ToLower()));
+					loop = ResourceLocks[category].Any(r => resources.Any (d => d.ToLower() == r.ToLower()));
 
 					if (!loop) {
-						ResourceLocks [category].AddRange (quickLockConsumers);
+						ResourceLocks [category].AddRange (resources);
 					}
 				}
 				if (loop) {
@@ -118,7 +118,7 @@ namespace IXBENO.Mobile {
 				{
 					// Removes every entry equal to a requested detail, including any duplicates
 					// added under the same name.
-					ResourceLocks[category].RemoveAll (d => quickLockConsumers.Any (d2 => d2.ToLower() == d.ToLower()));
+					ResourceLocks[category].RemoveAll (d => resources.Any (d2 => d2.ToLower() == d.ToLower()));
 				}
 			}
 		}

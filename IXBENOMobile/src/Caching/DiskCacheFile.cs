@@ -43,7 +43,7 @@ namespace IXBENO.Mobile.Caching
                             Injection.IO.CreateDirectory(cacheFolder);
                         }
                     },
-                    quickLockConsumers: cacheFolder //nothing else could possibly contend
+                    resources: cacheFolder //nothing else could possibly contend
                     );
             }
         }
@@ -68,7 +68,7 @@ namespace IXBENO.Mobile.Caching
                         Injection.IO.DeleteFile(lastWriteTimePath);
                     }
                 },
-                quickLockConsumers: new[] { contentPath, lastWriteTimePath }
+                resources: new[] { contentPath, lastWriteTimePath }
             );
 
             // Content is cleared after the lock returns, even if the files did not exist.
@@ -117,7 +117,7 @@ namespace IXBENO.Mobile.Caching
                             throw;
                         }
                     },
-                quickLockConsumers: new[] { contentPath, lastWriteTimePath }
+                resources: new[] { contentPath, lastWriteTimePath }
             );
 
             return this.Content;
@@ -143,7 +143,7 @@ namespace IXBENO.Mobile.Caching
                         Injection.IO.WriteAllText(lastWriteTimePath, DateTime.Now.ToString());
 
                     },
-                    quickLockConsumers: new[] { contentPath, lastWriteTimePath }
+                    resources: new[] { contentPath, lastWriteTimePath }
                 );
             }
             catch (Exception ex)
@@ -174,7 +174,7 @@ namespace IXBENO.Mobile.Caching
                         }
                     }
                 },
-                quickLockConsumers: new[] { lastWriteTimePath }
+                resources: new[] { lastWriteTimePath }
             );
 
             return retVal;

@@ -158,7 +158,7 @@ namespace IXBENO.Mobile.Caching
                             }
                             Injection.IO.WriteAllText(newFileName, CompressionHelper.Compress(v.ToJson()));
                         },
-                        quickLockConsumers: new[] { file, newFileName }
+                        resources: new[] { file, newFileName }
                     );
                 }
                 else
@@ -180,7 +180,7 @@ namespace IXBENO.Mobile.Caching
 
                                 Injection.IO.WriteAllText(newFileName, CompressionHelper.Compress(v.ToJson()));
                             },
-                            quickLockConsumers: new[] { file, newFileName, v.MobileGuid }
+                            resources: new[] { file, newFileName, v.MobileGuid }
                         );
 
                         // The file is written before the upload is queued, so the push always
@@ -236,7 +236,7 @@ namespace IXBENO.Mobile.Caching
                 {
                     retVal = CompressionHelper.Decompress(Injection.IO.ReadAllText(files[0])).FromJson<Vehicle>();
                 },
-                quickLockConsumers: new[] { files[0] }
+                resources: new[] { files[0] }
             );
 
             return retVal;
