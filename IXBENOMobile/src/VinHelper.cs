@@ -201,8 +201,8 @@ namespace IXBENO.Mobile
 		}
 
 		/// <summary>
-		/// Converts a valid VIN to a potentially non-valid squish VIN by
-		/// removing the check digit and the year digit.
+		/// Converts a valid VIN to a potentially non-valid squish VIN: the first eight
+		/// characters and the year and plant digits, without the check digit and the serial number.
 		/// </summary>
 		/// <returns>Squish VIN</returns>
 		/// <param name="vin">a valid VIN</param>
