@@ -1,5 +1,5 @@
 // Stand-in for the phone itself and its touch screen: starts the app as Android does (the MainLauncher
-// activity of 002, with the device storage folder given by --storage), shows the current screen as text
+// activity of IXBENOMobileDroid, with the device storage folder given by --storage), shows the current screen as text
 // and turns each line of input (tap, type, pick, swipe, menu, back, answer, camera, wait, quit) into the
 // touch the app would get. Everything on the screen is read and touched on the UI thread of stubs/Android.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the phone itself as the console phone (stubs/Device) and the tests see it: it starts the app the way
 // Android does, owns the app's one UI thread, shows what the OS puts over the app (alerts and action sheets, the
-// loading dialog, error messages) and holds the picture that the camera takes next. Never used by 001 or 002.
+// loading dialog, error messages) and holds the picture that the camera takes next. Never used by IXBENOMobile or IXBENOMobileDroid.
 using System;
 using System.Collections.Generic;
 using System.IO;
